@@ -14,7 +14,6 @@ using DeepSoundDesktop.Functions;
 using DeepSoundDesktop.Helpers;
 using DeepSoundDesktop.Language;
 using DeepSoundDesktop.SQLite;
-using DeepSoundDesktop.Tools;
 using Newtonsoft.Json;
 
 namespace DeepSoundDesktop.Forms
@@ -45,6 +44,7 @@ namespace DeepSoundDesktop.Forms
         }
         private void LoadingCancelButton_OnClick(object sender, RoutedEventArgs e)
         {
+            IsCanceled = true;
         }
          
         private void Btn_Close_OnClick(object sender, RoutedEventArgs e)

@@ -7,7 +7,7 @@ using DeepSoundDesktop.Forms.UserControls;
 using DeepSoundDesktop.Helpers.Model.FodyClasses;
 using DeepSoundDesktop.Helpers.Utils;
 using DeepSoundDesktop.SQLite;
-using DeepSoundDesktop.SQLite.DataTables;
+using static DeepSoundDesktop.SQLite.DataTables;
 using DeepSoundClient.Classes.Common;
 using DeepSoundClient.Classes.Global;
 using DeepSoundClient.Requests;
@@ -110,7 +110,7 @@ namespace DeepSoundDesktop.Functions
 
                 if (t.IsFavoriated != null)
                 {
-                    if (t.IsFavoriated == true)
+                    if (t.IsFavoriated == false)
                     {
                         await Task.Run((() =>
                         {
@@ -144,7 +144,7 @@ namespace DeepSoundDesktop.Functions
                                         if (data._favourites.FirstOrDefault(sqlSong => sqlSong.Id == t.Id) !=
                                             null)
                                         {
-                                            data._favourites.Remove(t);
+                                            data._favourites.Remove(data._favourites.First(sqlSong => sqlSong.Id == t.Id));
                                         }
                                     }
                                 }

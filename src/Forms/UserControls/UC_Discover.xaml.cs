@@ -616,7 +616,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     var dataGrid = newReleasesItem.DataContext;
                     if ((dataGrid as SongDataClass) is { } newReleases)
                     {
-                        Task.Run(() => MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(newReleases))).ContinueWith(i =>  MainContext.AudioPlayer.InitializeTracks(_newReleases, "_weeklyTop", _newReleases.IndexOf(newReleases), true));
+                        Task.Run(() => MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(newReleases))).ContinueWith(i =>  MainContext.AudioPlayer.InitializeTracks(_newReleases, "_newReleases", _newReleases.IndexOf(newReleases), true));
                     }
                 }
                 else if (ListRecommended.ItemContainerGenerator.ContainerFromItem(dataContext) is ListBoxItem recommendedItem)

@@ -18,7 +18,7 @@ using DeepSoundDesktop.Helpers;
 using DeepSoundDesktop.Helpers.Model.FodyClasses;
 using DeepSoundDesktop.Helpers.Utils;
 using DeepSoundDesktop.SQLite;
-using DeepSoundDesktop.SQLite.DataTables;
+using static DeepSoundDesktop.SQLite.DataTables;
 using MaterialDesignThemes.Wpf;
 using Polly;
 using System;

@@ -5,7 +5,7 @@ using DeepSoundDesktop.Helpers;
 using DeepSoundDesktop.Helpers.Model.FodyClasses;
 using DeepSoundDesktop.Helpers.Utils;
 using DeepSoundDesktop.SQLite;
-using DeepSoundDesktop.SQLite.DataTables;
+using static DeepSoundDesktop.SQLite.DataTables;
 using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
 using System;
@@ -664,7 +664,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     };
                     if (list.Count > 0 && Uri.IsWellFormedUriString(list[0].AudioLocation, UriKind.Absolute))
                     {
-                        MainContext.AudioPlayer.InitializeTracks(list, "_newsFeed?id=" + n.AId);
+                        MainContext.AudioPlayer.InitializeTracks(list, "_newsFeed?id=" + n.AId, 0);
                     }
                 }
                 else 

@@ -1,4 +1,3 @@
-using DeepSoundClient.Factories;
 using DeepSoundClient.Requests;
 using DeepSoundDesktop.Functions;
 using DeepSoundDesktop.Helpers;

@@ -15,7 +15,7 @@ using DeepSoundDesktop.Helpers.Model.FodyClasses;
 using DeepSoundDesktop.Helpers.Utils;
 using DeepSoundDesktop.Language;
 using DeepSoundDesktop.SQLite;
-using DeepSoundDesktop.SQLite.DataTables;
+using static DeepSoundDesktop.SQLite.DataTables;
 using Newtonsoft.Json;
 
 namespace DeepSoundDesktop.Forms.UserControls
@@ -679,6 +679,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var send = sender as Button;
                 ListBox lv = null;
                 if (send?.Tag as string == "TopAlbums") lv = ListTopAlbums;
+                if (send?.Tag as string == "BestNewReleases") lv = ListBestNewReleases;
                 var mostLeftItemLocation = lv.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
                 for (var i = 0; i < lv.Items.Count; i++)
                 {
@@ -703,6 +704,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var send = sender as Button;
                 ListBox lv = null;
                 if (send?.Tag as string == "TopAlbums") lv = ListTopAlbums;
+                if (send?.Tag as string == "BestNewReleases") lv = ListBestNewReleases;
                 var mostLeftItemLocation = lv.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
 
                 for (var i = lv.Items.Count - 1; i >= 0; i--)

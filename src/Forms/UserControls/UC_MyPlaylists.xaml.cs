@@ -15,7 +15,7 @@ using DeepSoundDesktop.Helpers.Model.FodyClasses;
 using DeepSoundDesktop.Helpers.Utils;
 using DeepSoundDesktop.Language;
 using DeepSoundDesktop.SQLite;
-using DeepSoundDesktop.SQLite.DataTables;
+using static DeepSoundDesktop.SQLite.DataTables;
 using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
 
@@ -158,7 +158,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     //Get My Playlists  from API    
                     var taskCollection = new List<Func<Task>> { GetPlaylists_API };
-                    _ = PollyController.RunRetryPolicyFunction(taskCollection);
+                    PollyController.RunRetryPolicyFunction(taskCollection);
                 }
                 else
                 {

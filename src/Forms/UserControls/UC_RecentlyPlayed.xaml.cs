@@ -14,12 +14,10 @@ using DeepSoundClient.Classes.User;
 using DeepSoundClient.Requests;
 using DeepSoundDesktop.Functions;
 using DeepSoundDesktop.Helpers;
-using DeepSoundDesktop.Helpers.Controller;
 using DeepSoundDesktop.Helpers.Model.FodyClasses;
-using DeepSoundDesktop.Helpers.Model.Track;
 using DeepSoundDesktop.Helpers.Utils;
 using DeepSoundDesktop.SQLite;
-using DeepSoundDesktop.SQLite.DataTables;
+using static DeepSoundDesktop.SQLite.DataTables;
 using Newtonsoft.Json;
 
 namespace DeepSoundDesktop.Forms.UserControls

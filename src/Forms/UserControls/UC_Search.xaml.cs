@@ -1,9 +1,13 @@
 #region
 
+using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using DeepSoundClient;
-using DeepSoundClient.Requests.RequestsAsync;
+using static DeepSoundClient.Requests.RequestsAsync;
 using DeepSoundDesktop.Functions;
 using DeepSoundDesktop.Helpers;
 using DeepSoundDesktop.Helpers.Model.FodyClasses;
@@ -56,7 +60,7 @@ public partial class UC_Search : UserControl
                         MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(item));
                     }).ContinueWith(i =>
                     {
-                        MainContext.AudioPlayer.InitializeTracks(new ObservableCollection<SongDataClass>( _searchedSongs.ToList().GetRange(index,_searchedSongs.Count - index)), nameof(_searchedSongs));
+                        MainContext.AudioPlayer.InitializeTracks(new ObservableCollection<SongDataClass>( _searchedSongs.ToList().GetRange(index,_searchedSongs.Count - index)), nameof(_searchedSongs), 0);
                     });
                 }
             }
