@@ -1,0 +1,45 @@
+// Stands in for the MaterialDesignThemes.Wpf package, which is not served here.
+namespace MaterialDesignThemes.Wpf
+{
+    /// <summary>The icons the program shows (only those it uses).</summary>
+    public enum PackIconKind
+    {
+        Play,
+        Pause,
+        PlayCircle,
+        PauseCircle,
+        StopCircle,
+        DiscPlayer,
+        Lock,
+        LockOpen,
+        AlertCircleOutline,
+        ArrowLeft,
+        ChevronLeft,
+        ChevronRight,
+        Close,
+        Heart,
+        HeartPlus,
+        Star,
+        VolumeHigh,
+        VolumeOff,
+        SkipPrevious,
+        SkipNext,
+        Shuffle,
+        ShuffleDisabled,
+        Repeat,
+        RepeatOff,
+        PlaylistPlus,
+        PlaylistMusic,
+        Home,
+        Compass,
+        Music,
+        FileMusic,
+        Upload,
+        Download,
+        Logout,
+        History,
+        Magnify,
+        Check,
+        ViewList,
+    }
+}
