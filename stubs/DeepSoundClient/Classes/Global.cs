@@ -139,7 +139,7 @@ namespace DeepSoundClient.Classes.Global
         [JsonProperty("events")] public List<List<Dictionary<string, string>>> Events { get; set; }
     }
 
-    /// <summary>Result of every failed request (any non-2xx status, or 404 when the server cannot be reached).</summary>
+    /// <summary>Result of every failed request (any non-2xx status; an unreachable server throws instead).</summary>
     public class ErrorObject
     {
         [JsonProperty("error")] public string Error { get; set; }
