@@ -252,9 +252,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                     AgeRestrictionComboBox.SelectedIndex = (SongsClass.AgeRestriction == 0) ? 0 : 1;
                     AllowDownloadsComboBox.SelectedIndex = (SongsClass.AllowDownloads == 0) ? 0 : 1;
                     AvailabilityComboBox.SelectedIndex = (SongsClass.Availability == 0) ? 0 : 1;
-                    // Status keeps the raw Availability number here, while the availability
-                    // handler maps the combo box index to "1" or "0".
-                    Status = SongsClass.Availability.ToString();
+                    // Status follows the availability handler's mapping: public (Availability 0)
+                    // sends "1", private sends "0".
+                    Status = SongsClass.Availability == 0 ? "1" : "0";
 
                     // Setting SelectedIndex above fires the SelectionChanged handlers, which
                     // overwrite these fields; assigning them last leaves the track's own values as

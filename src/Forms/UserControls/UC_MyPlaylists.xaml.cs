@@ -65,7 +65,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                     foreach (var dataGlobal in _myPlaylists)
                     {
-                        dataGlobal.PrivacyIcon = dataGlobal.Privacy.Equals(0) ? PackIconKind.Lock : PackIconKind.LockOpen;
+                        dataGlobal.PrivacyIcon = dataGlobal.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
                         dataGlobal.SongCounter = dataGlobal.Songs + " " + LocalResource.label_Songs;
                         dataGlobal.BitmapImage = IMethods.GetImageFromCache("Playlists", dataGlobal.ThumbnailReady);
                     }
@@ -111,7 +111,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                                                 if (updater.Name != item.Name) updater.Name = IMethods.HtmlDecodestring(item.Name);
                                                 if (updater.PrivacyText != item.PrivacyText) updater.PrivacyText = item.PrivacyText;
-                                                updater.PrivacyIcon = updater.Privacy.Equals(0) ? PackIconKind.Lock : PackIconKind.LockOpen;
+                                                updater.PrivacyIcon = updater.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
                                             }
                                             else
                                             {
@@ -225,7 +225,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                             if (updater.Name != item.Name) updater.Name = IMethods.HtmlDecodestring(item.Name);
                             if (updater.PrivacyText != item.PrivacyText) updater.PrivacyText = item.PrivacyText;
-                            updater.PrivacyIcon = updater.Privacy.Equals(0) ? PackIconKind.Lock : PackIconKind.LockOpen;
+                            updater.PrivacyIcon = updater.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
                         }
                         else
                         {
@@ -344,7 +344,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         foreach (var dataGlobal in _myPlaylists)
                         {
-                            dataGlobal.PrivacyIcon = dataGlobal.Privacy.Equals(0) ? PackIconKind.Lock : PackIconKind.LockOpen;
+                            dataGlobal.PrivacyIcon = dataGlobal.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
                             dataGlobal.SongCounter = dataGlobal.Songs + " " + LocalResource.label_Songs;
                             dataGlobal.BitmapImage = IMethods.GetImageFromCache("Playlists", dataGlobal.ThumbnailReady);
                         }

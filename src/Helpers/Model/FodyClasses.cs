@@ -65,12 +65,12 @@ namespace DeepSoundDesktop.Helpers.Model.FodyClasses
         private PackIconKind? privacyIcon;
 
         /// <summary>
-        ///     The privacy icon; until a screen sets it, Lock for Privacy 0 and LockOpen otherwise
+        ///     The privacy icon; until a screen sets it, Lock for Privacy 1 (private) and LockOpen otherwise
         ///     (the rule the screens use).
         /// </summary>
         public PackIconKind PrivacyIcon
         {
-            get => privacyIcon ?? (Privacy == 0 ? PackIconKind.Lock : PackIconKind.LockOpen);
+            get => privacyIcon ?? (Privacy == 1 ? PackIconKind.Lock : PackIconKind.LockOpen);
             set => privacyIcon = value;
         }
     }
