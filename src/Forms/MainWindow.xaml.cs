@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -79,6 +80,11 @@ namespace DeepSoundDesktop.Forms
                 FlowDirection = AppSettings.FlowDirectionRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
 
                 ShowPage(_ucHome);
+
+                // UC_MyPlaylists fetches the user's playlists in its static constructor on a worker
+                // thread and then replaces the collection its page binds; run it now, so that fetch
+                // is over before the page is first opened and binds the collection.
+                RuntimeHelpers.RunClassConstructor(typeof(UC_MyPlaylists).TypeHandle);
 
                 TxtUsername.Text = UserDetails.Username;
                 ImageAvatar.ImageSource = IMethods.GetImageFromCache("Users", UserDetails.Avatar);
@@ -228,6 +234,12 @@ namespace DeepSoundDesktop.Forms
             try
             {
                 await new ApiHelper(this, Dispatcher).LogoutUserAsync();
+
+                // The list is static: the next user's must not start from this one's playlists.
+                UC_MyPlaylists._myPlaylists.Clear();
+
+                // Static too, and the next user's page starts from it when the database holds none.
+                UC_RecentlyPlayed._recentlyPlayed.Clear();
 
                 var loginForm = Application.Current.Windows.OfType<LoginForm>().FirstOrDefault() ?? new LoginForm();
                 loginForm.Show();

@@ -104,6 +104,7 @@ namespace DeepSoundDesktop.Functions
             {
                 if (AudioFileReader.CurrentTime.TotalSeconds < 10) return false;
                 Pause();
+                AudioFileReader.CurrentTime = TimeSpan.Zero;
                 MainContext.ProgressCurrentDuration.Text = MusicUtils.SecondsToTimer(0);
                 MainContext.SliderSongProgress.Value = 0;
                 MainContext.ShowPaidSongPopOut();

@@ -276,7 +276,9 @@ namespace DeepSoundDesktop.Functions
         }
 
         /// <summary>
-        ///     The cached copy of a song (as AudioPlayer names it) when there is one, else the URL.
+        ///     The cached copy of a song when a finished one is there, else the URL. AudioPlayer.SaveCache
+        ///     writes WAV data under the URL's file name (e.g. song.mp3); Media Foundation picks its
+        ///     reader by the file extension, so such a file is first renamed to song.mp3.wav.
         /// </summary>
         public static string GetSoundFromCache(string url)
         {
@@ -285,13 +287,30 @@ namespace DeepSoundDesktop.Functions
                 if (string.IsNullOrEmpty(url)) return url;
 
                 var path = CacheAudioFolder + url.Split('/').LastOrDefault();
-                return File.Exists(path) && new FileInfo(path).Length > 0 ? path : url;
+                var wavPath = path.EndsWith(".wav", StringComparison.OrdinalIgnoreCase) ? path : path + ".wav";
+                if (wavPath != path && !IsFinishedWave(wavPath) && IsFinishedWave(path))
+                    File.Move(path, wavPath, true);
+                return IsFinishedWave(wavPath) ? wavPath : url;
             }
             catch (Exception exception)
             {
                 DisplayReportResultTrack(exception);
                 return url;
             }
+        }
+
+        /// <summary>
+        ///     A RIFF/WAVE file whose writer is done: WaveFileWriter fills in the RIFF size (file length
+        ///     - 8) only when it closes the file, so a song still being cached is not played cut short.
+        /// </summary>
+        private static bool IsFinishedWave(string path)
+        {
+            if (!File.Exists(path)) return false;
+
+            using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+            var header = new byte[12];
+            return stream.Read(header, 0, 12) == 12 && Encoding.ASCII.GetString(header, 0, 4) == "RIFF"
+                   && Encoding.ASCII.GetString(header, 8, 4) == "WAVE" && BitConverter.ToUInt32(header, 4) == stream.Length - 8;
         }
 
         #endregion

@@ -133,7 +133,33 @@ namespace DeepSoundDesktop.SQLite
 
         public ObservableCollection<SongDataClass> Get_From_TopSongsTable() => ReadAll<TopSongsTb, SongDataClass>();
 
-        public void Insert_To_RecentlyPlayedTable(RecentlyPlayedTb song) => Replace(new[] { song });
+        /// <summary>
+        ///     The song just played goes first (as the screen inserts it at the top), so the table reads
+        ///     back in the order shown: the most recent first.
+        /// </summary>
+        public void Insert_To_RecentlyPlayedTable(RecentlyPlayedTb song)
+        {
+            try
+            {
+                if (song == null) return;
+
+                lock (Lock)
+                {
+                    var connection = Connection;
+                    var others = connection.Table<RecentlyPlayedTb>().ToList().Where(row => row.Id != song.Id).ToList();
+                    connection.RunInTransaction(() =>
+                    {
+                        connection.DeleteAll<RecentlyPlayedTb>();
+                        connection.Insert(song);
+                        connection.InsertAll(others, false);
+                    });
+                }
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
+            }
+        }
 
         public void Insert_To_RecentlyPlayedTable(IEnumerable<RecentlyPlayedTb> list) => Replace(list);
 

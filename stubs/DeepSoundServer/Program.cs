@@ -1,12 +1,14 @@
 // Stands in for the music site's API server, which cannot be had: answers the client library's
 // requests (POST /api/v1/{endpoint}, form fields, access_token; see the PROTOCOL comment of
 // stubs/DeepSoundClient/Requests/RequestsAsync.cs) from the in-memory store of Store.cs, and serves
-// the seed's media (/media/...) and received files (/uploads/...).
+// the seed's media (/media/...) and received files (/uploads/...), also as a signed-in user's
+// stream of a track (/listen/..., which records the play).
 // Start: dotnet run --project stubs/DeepSoundServer  (listens on http://localhost:5080; --urls changes it)
 using System.Text;
 using DeepSoundClient.Classes.Global;
 using DeepSoundServer;
 using Microsoft.AspNetCore.Http.Features;
+using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.FileProviders;
 using Newtonsoft.Json;
 
@@ -23,7 +25,8 @@ app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvid
 
 // Who may call: None ignores access_token; Optional answers per caller when a valid token is sent
 // (401 for a wrong one); User needs a valid token (401 otherwise).
-Post("options", Caller.None, store.SiteOptions);
+// Optional: a stored login whose token this server no longer knows gets 401 here, which signs the client out.
+Post("options", Caller.Optional, store.SiteOptions);
 Post("auth/login", Caller.None, store.Login);
 Post("auth/register", Caller.None, store.Register);
 Post("auth/logout", Caller.User, store.Logout);
@@ -57,6 +60,19 @@ Post("albums/songs", Caller.Optional, store.AlbumSongs);
 app.MapGet("/track/{audioId}", (HttpContext http, string audioId) =>
 {
     lock (store) return Results.Content(store.TrackPage(NewCall(http, FormCollection.Empty), audioId), "text/html", Encoding.UTF8);
+});
+
+// A signed-in user's stream of a track (the audio_location of that user's answers), counted as a play
+// (Store.Listen); byte ranges are served as for the static files.
+app.MapGet("/listen/{userId:int}/{trackId:int}/{file}", (HttpContext http, int userId, int trackId, string file) =>
+{
+    var range = http.Request.Headers.Range.ToString();
+    string path;
+    lock (store) path = store.Listen(userId, trackId, range.Length == 0 || range.StartsWith("bytes=0-"));
+    var full = path == null ? null : Path.Combine(AppContext.BaseDirectory, path);
+    if (full == null || !File.Exists(full)) return Results.NotFound();
+    return Results.File(full, new FileExtensionContentTypeProvider().TryGetContentType(full, out var type) ? type : "application/octet-stream",
+        enableRangeProcessing: true);
 });
 
 app.MapGet("/forgot-password", () => Results.Content(

@@ -423,6 +423,30 @@ namespace DeepSoundServer
             return new MessageObject { Message = "Added to your favourites." };
         }
 
+        /// <summary>
+        /// A signed-in user's stream of a track (GET /listen/{userId}/{trackId}/{file}, the audio_location of
+        /// that user's answers): records the play, which the recently played lists and the views come from,
+        /// and returns the stored path (null for no such track or file). Only a request from the start of
+        /// the file counts, and the user's latest play of the same track within a minute (the player
+        /// opens the file twice: to play and to cache it) is only moved to now, with no new view.
+        /// </summary>
+        public string Listen(int userId, int trackId, bool fromStart)
+        {
+            var user = User(userId);
+            var track = Track(trackId);
+            if (user == null || track == null || !CanSee(track, user) || Uri.IsWellFormedUriString(track.Audio, UriKind.Absolute)) return null;
+            if (fromStart)
+            {
+                var last = Plays.Where(p => p.UserId == user.Id).Reverse().MaxBy(p => p.Time);
+                if (last != null && last.TrackId == track.Id && Now - last.Time < 60)
+                    Plays.Remove(last);
+                else
+                    track.Views++;
+                Plays.Add(new LinkRec { UserId = user.Id, TrackId = track.Id, Time = Now });
+            }
+            return track.Audio;
+        }
+
         // ------------------------------------------------------------------ playlists and albums
 
         public PlaylistObject PublicPlaylists(Call c) => new()
@@ -616,9 +640,9 @@ namespace DeepSoundServer
             Favourites.Where(f => f.UserId == user.Id).OrderByDescending(f => f.Time).Select(f => Track(f.TrackId))
                 .Where(t => t != null && CanSee(t, c.Caller));
 
-        /// <summary>Each track once, at its latest play.</summary>
+        /// <summary>Each track once, at its latest play (of plays in the same second, the one recorded last).</summary>
         private IEnumerable<TrackRec> RecentlyPlayedOf(UserRec user, Call c) =>
-            Plays.Where(p => p.UserId == user.Id).OrderByDescending(p => p.Time).Select(p => Track(p.TrackId))
+            Plays.Where(p => p.UserId == user.Id).Reverse().OrderByDescending(p => p.Time).Select(p => Track(p.TrackId))
                 .Where(t => t != null && CanSee(t, c.Caller)).DistinctBy(t => t.Id);
 
         private IEnumerable<TrackRec> PlaylistTracks(PlaylistRec p, Call c) =>
@@ -705,6 +729,11 @@ namespace DeepSoundServer
             IsFollowing = Follows.Any(f => f.FollowerId == c.Caller?.Id && f.FollowingId == u.Id) ? "1" : "0"
         };
 
+        /// <summary>Where the caller plays a stored track: a signed-in caller's own /listen/ URL (see Listen), else the file's.</summary>
+        private static string ListenUrl(TrackRec t, Call c) =>
+            c.Caller == null || Uri.IsWellFormedUriString(t.Audio, UriKind.Absolute) ? c.Url(t.Audio)
+                : c.BaseUrl + "/listen/" + c.Caller.Id + "/" + t.Id + "/" + Path.GetFileName(t.Audio);
+
         /// <summary>A track with the caller's own flags: owner, favourite, purchased (only its owner has it), can listen.</summary>
         private SoundDataObject ToSound(TrackRec t, Call c)
         {
@@ -716,7 +745,7 @@ namespace DeepSoundServer
                 Id = t.Id, AudioId = t.AudioId, UserId = t.UserId, ArtistId = t.UserId, Title = t.Title, Description = t.Description,
                 OrgDescription = t.Description, Lyrics = t.Lyrics, Tags = t.Tags, TagsDefault = t.Tags, TagsArray = tags, TagsFiltered = tags,
                 Thumbnail = c.Url(t.Thumbnail), ThumbnailOriginal = c.Url(t.Thumbnail),
-                AudioLocation = c.Url(t.Audio), AudioLocationOriginal = c.Url(t.Audio), Url = url, SecureUrl = url, Src = "",
+                AudioLocation = ListenUrl(t, c), AudioLocationOriginal = c.Url(t.Audio), Url = url, SecureUrl = url, Src = "",
                 CategoryId = t.CategoryId, CategoryName = Genres.FirstOrDefault(g => g.Id == t.CategoryId)?.Name ?? "",
                 AlbumId = t.AlbumId, AlbumName = Album(t.AlbumId)?.Title ?? "", Availability = t.Availability,
                 AgeRestriction = t.AgeRestriction, AllowDownloads = t.AllowDownloads, DisplayEmbed = 1, Price = t.Price,

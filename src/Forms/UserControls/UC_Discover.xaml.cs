@@ -113,6 +113,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                     IsPlay = t.IsPlay,
                     LightWave = t.LightWave,
                     Price = t.Price,
+                    IsOwner = t.IsOwner,
+                    IsPurchased = t.IsPurchased,
                     Shares = t.CountShares,
                     SongArray = t.SongArray,
                     Spotlight = t.Spotlight,
@@ -213,6 +215,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                     IsPlay = t.IsPlay,
                     LightWave = t.LightWave,
                     Price = t.Price,
+                    IsOwner = t.IsOwner,
+                    IsPurchased = t.IsPurchased,
                     Shares = t.CountShares,
                     SongArray = t.SongArray,
                     Spotlight = t.Spotlight,
@@ -313,6 +317,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                         IsPlay = t.IsPlay,
                         LightWave = t.LightWave,
                         Price = t.Price,
+                        IsOwner = t.IsOwner,
+                        IsPurchased = t.IsPurchased,
                         Shares = t.CountShares,
                         SongArray = t.SongArray,
                         Spotlight = t.Spotlight,
@@ -607,7 +613,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     var dataGrid = recentlyPlayedItem.DataContext;
                     if ((dataGrid as SongDataClass) is { } recentlyPlayed)
                     {
-                        Task.Run(() => MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(recentlyPlayed))).ContinueWith(i => MainContext.AudioPlayer.InitializeTracks(_recentlyPlayed, "_recentlyPlayed", _recentlyPlayed.IndexOf(recentlyPlayed), true));
+                        Task.Run(() => MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(recentlyPlayed))).ContinueWith(i => MainContext.AudioPlayer.InitializeTracks(_recentlyPlayed, "_discoverRecentlyPlayed", _recentlyPlayed.IndexOf(recentlyPlayed), true));
                     }
                 }
                 else if (ListNewReleases.ItemContainerGenerator.ContainerFromItem(dataContext) is ListBoxItem newReleasesItem)

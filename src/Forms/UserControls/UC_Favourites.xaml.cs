@@ -99,6 +99,8 @@ public partial class UC_Favourites : UserControl
                 AudioId = t.AudioId,
                 CategoryName = t.CategoryName,
                 Price = t.Price,
+                IsOwner = t.IsOwner,
+                IsPurchased = t.IsPurchased,
                 AgeRestriction = t.AgeRestriction,
                 AlbumId = t.AlbumId,
                 ArtistId = t.ArtistId,

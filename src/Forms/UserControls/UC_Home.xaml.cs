@@ -295,7 +295,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                                 Url = f.UserData.Url,
                                 Verified = f.UserData.Verified,
                                 Wallet = f.UserData.Wallet,
-                                Website = f.UserData.Website
+                                Website = f.UserData.Website,
+                                IsFollowing = f.UserData.IsFollowing
                             },
                             TrackData = f.TrackData,
                             VisibilityIsPro = f.UserData.IsPro.Equals(1) ? Visibility.Visible : Visibility.Collapsed,
@@ -393,6 +394,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                         IsPlay = t.IsPlay,
                         LightWave = t.LightWave,
                         Price = t.Price,
+                        IsOwner = t.IsOwner,
+                        IsPurchased = t.IsPurchased,
                         Shares = t.CountShares,
                         SongArray = t.SongArray,
                         Spotlight = t.Spotlight,

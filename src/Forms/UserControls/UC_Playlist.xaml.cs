@@ -114,6 +114,8 @@ public partial class UC_Playlist
                     AudioId = SongClass.AudioId,
                     CategoryName = SongClass.CategoryName,
                     Price = SongClass.Price,
+                    IsOwner = SongClass.IsOwner,
+                    IsPurchased = SongClass.IsPurchased,
                     AgeRestriction = SongClass.AgeRestriction,
                     AlbumId = SongClass.AlbumId,
                     ArtistId = SongClass.ArtistId,

@@ -132,6 +132,8 @@ public partial class UC_Search : UserControl
                             AudioId = t.AudioId,
                             CategoryName = t.CategoryName,
                             Price = t.Price,
+                            IsOwner = t.IsOwner,
+                            IsPurchased = t.IsPurchased,
                             AgeRestriction = t.AgeRestriction,
                             AlbumId = t.AlbumId,
                             ArtistId = t.ArtistId,
@@ -256,6 +258,7 @@ public partial class UC_Search : UserControl
                             Url = user.Url,
                             Wallet = user.Wallet,
                             Uploads = user.Uploads,
+                            IsFollowing = user.IsFollowing,
                             BitmapImageAvatar = IMethods.GetImageFromCache("Users", user.Avatar)
                         }).ToList();
 
