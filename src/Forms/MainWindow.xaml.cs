@@ -241,6 +241,13 @@ namespace DeepSoundDesktop.Forms
                 // Static too, and the next user's page starts from it when the database holds none.
                 UC_RecentlyPlayed._recentlyPlayed.Clear();
 
+                // Static as well; their songs carry this user's IsOwner/IsPurchased and /listen/ URLs.
+                UC_Music._topSongs.Clear();
+                UC_Music._bestNewReleases.Clear();
+                UC_Music._latestSongs.Clear();
+                UC_Genres._genresMusicList.Clear();
+                UC_Genres._previosPlayed.Clear();
+
                 var loginForm = Application.Current.Windows.OfType<LoginForm>().FirstOrDefault() ?? new LoginForm();
                 loginForm.Show();
 

@@ -732,7 +732,7 @@ namespace DeepSoundServer
         /// <summary>Where the caller plays a stored track: a signed-in caller's own /listen/ URL (see Listen), else the file's.</summary>
         private static string ListenUrl(TrackRec t, Call c) =>
             c.Caller == null || Uri.IsWellFormedUriString(t.Audio, UriKind.Absolute) ? c.Url(t.Audio)
-                : c.BaseUrl + "/listen/" + c.Caller.Id + "/" + t.Id + "/" + Path.GetFileName(t.Audio);
+                : c.BaseUrl + "/listen/" + c.Caller.Id + "/" + t.Id + "/" + t.AudioId + Path.GetExtension(t.Audio);
 
         /// <summary>A track with the caller's own flags: owner, favourite, purchased (only its owner has it), can listen.</summary>
         private SoundDataObject ToSound(TrackRec t, Call c)

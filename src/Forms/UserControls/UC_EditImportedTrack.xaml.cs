@@ -248,9 +248,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                         PriceComboBox.SelectedIndex = ListUtils.PriceList.IndexOf(selectPrice);
                     }
 
-                    // Zero selects the first item; any other value selects the second.
+                    // Zero selects the first item; any other value selects the second. Downloads list
+                    // "Yes" (1) first, so there zero selects "No".
                     AgeRestrictionComboBox.SelectedIndex = (SongsClass.AgeRestriction == 0) ? 0 : 1;
-                    AllowDownloadsComboBox.SelectedIndex = (SongsClass.AllowDownloads == 0) ? 0 : 1;
+                    AllowDownloadsComboBox.SelectedIndex = (SongsClass.AllowDownloads == 0) ? 1 : 0;
                     AvailabilityComboBox.SelectedIndex = (SongsClass.Availability == 0) ? 0 : 1;
                     // Status follows the availability handler's mapping: public (Availability 0)
                     // sends "1", private sends "0".

@@ -62,7 +62,7 @@ public partial class UC_Genres : UserControl
     /// Maps a genre Id to the index of the track last played in that genre; the last pair is read
     /// to reset the previous track's icon.
     /// </summary>
-    private static readonly Dictionary<int, int> _previosPlayed = new();
+    internal static readonly Dictionary<int, int> _previosPlayed = new();
 
     public UC_Genres(MainWindow main)
     {
@@ -412,7 +412,8 @@ public partial class UC_Genres : UserControl
                 FavoritedColor = t.IsFavoriated is true
                     ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636"))
                     : new SolidColorBrush(Colors.Gray),
-                isPlaying = PackIconKind.Play
+                isPlaying = PackIconKind.Play,
+                BitmapImageSong = IMethods.GetImageFromCache("Songs", t.Thumbnail)
             }).ToList();
 
 

@@ -27,9 +27,9 @@ namespace DeepSoundDesktop.Forms.UserControls
     {
         private readonly MainWindow MainContext;
         private static ObservableCollection<AlbumDataClass> _topAlbums = new();
-        private static ObservableCollection<SongDataClass> _topSongs = new();
-        private static ObservableCollection<SongDataClass> _bestNewReleases = new();
-        private static ObservableCollection<SongDataClass> _latestSongs = new();
+        internal static ObservableCollection<SongDataClass> _topSongs = new();
+        internal static ObservableCollection<SongDataClass> _bestNewReleases = new();
+        internal static ObservableCollection<SongDataClass> _latestSongs = new();
         public UC_Music(MainWindow main)
         {
             try
