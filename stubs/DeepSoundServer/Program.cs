@@ -57,13 +57,14 @@ Post("common/prices", Caller.None, _ => store.PriceList());
 Post("albums/songs", Caller.Optional, store.AlbumSongs);
 
 // The pages the client opens in the browser: a track (AudioPlayer.GetCurrentSongUri) and password reset (LoginForm).
-app.MapGet("/track/{audioId}", (HttpContext http, string audioId) =>
+app.MapGet("/track/{audioId}", (string audioId) =>
 {
-    lock (store) return Results.Content(store.TrackPage(NewCall(http, FormCollection.Empty), audioId), "text/html", Encoding.UTF8);
+    lock (store) return Results.Content(store.TrackPage(audioId), "text/html", Encoding.UTF8);
 });
 
 // A signed-in user's stream of a track (the audio_location of that user's answers), counted as a play
 // (Store.Listen); byte ranges are served as for the static files.
+var contentTypes = new FileExtensionContentTypeProvider();
 app.MapGet("/listen/{userId:int}/{trackId:int}/{file}", (HttpContext http, int userId, int trackId, string file) =>
 {
     var range = http.Request.Headers.Range.ToString();
@@ -71,7 +72,7 @@ app.MapGet("/listen/{userId:int}/{trackId:int}/{file}", (HttpContext http, int u
     lock (store) path = store.Listen(userId, trackId, range.Length == 0 || range.StartsWith("bytes=0-"));
     var full = path == null ? null : Path.Combine(AppContext.BaseDirectory, path);
     if (full == null || !File.Exists(full)) return Results.NotFound();
-    return Results.File(full, new FileExtensionContentTypeProvider().TryGetContentType(full, out var type) ? type : "application/octet-stream",
+    return Results.File(full, contentTypes.TryGetContentType(full, out var type) ? type : "application/octet-stream",
         enableRangeProcessing: true);
 });
 

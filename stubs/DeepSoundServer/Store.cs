@@ -296,7 +296,7 @@ namespace DeepSoundServer
             data.Followers = Wrap("followers", Follows.Where(f => f.FollowingId == user.Id).OrderByDescending(f => f.Time).Select(f => ToUser(User(f.FollowerId), c)));
             data.Following = Wrap("following", Follows.Where(f => f.FollowerId == user.Id).OrderByDescending(f => f.Time).Select(f => ToUser(User(f.FollowingId), c)));
             data.Albums = Wrap("albums", Albums.Where(a => a.UserId == user.Id).OrderByDescending(a => a.Time).Select(a => ToAlbum(a, c)));
-            data.Playlists = Wrap("playlists", Playlists.Where(p => p.UserId == user.Id && CanSee(p, c.Caller)).OrderByDescending(p => p.Time).Select(p => ToPlaylist(p, c)));
+            data.Playlists = Wrap("playlists", PlaylistsOf(user, c).Select(p => ToPlaylist(p, c)));
             data.Latestsongs = Wrap("latestsongs", own.OrderByDescending(t => t.Time).Take(20).Select(t => ToSound(t, c)));
             data.TopSongs = Wrap("top_songs", own.OrderByDescending(t => t.Views).Take(20).Select(t => ToSound(t, c)));
             data.Store = Wrap("store", own.Where(t => t.Price > 0).Select(t => ToSound(t, c)));
@@ -334,7 +334,7 @@ namespace DeepSoundServer
 
         public GetTracksByGenresObject TracksByGenre(Call c)
         {
-            var genre = Genres.FirstOrDefault(g => g.Id == c.Int("genre_id")) ?? throw new ApiException(404, "This genre does not exist.");
+            var genre = Genre(c.Int("genre_id")) ?? throw new ApiException(404, "This genre does not exist.");
             var list = Visible(c).Where(t => t.CategoryId == genre.Id).OrderByDescending(t => t.Time).Take(c.Limit()).Select(t => ToSound(t, c)).ToList();
             return new GetTracksByGenresObject
             {
@@ -460,8 +460,7 @@ namespace DeepSoundServer
             var user = TargetUser(c);
             return new PlaylistObject
             {
-                Playlist = Playlists.Where(p => p.UserId == user.Id && CanSee(p, c.Caller)).OrderByDescending(p => p.Time)
-                    .Skip(c.Offset()).Take(c.Limit()).Select(p => ToPlaylist(p, c)).ToList()
+                Playlist = PlaylistsOf(user, c).Skip(c.Offset()).Take(c.Limit()).Select(p => ToPlaylist(p, c)).ToList()
             };
         }
 
@@ -599,7 +598,7 @@ namespace DeepSoundServer
         }
 
         /// <summary>A plain page for the track link the client opens in the browser (GET /track/{audioId}).</summary>
-        public string TrackPage(Call c, string audioId)
+        public string TrackPage(string audioId)
         {
             var t = Tracks.FirstOrDefault(x => x.AudioId == audioId && x.Availability == 0);
             string E(string s) => System.Net.WebUtility.HtmlEncode(s);
@@ -620,6 +619,7 @@ namespace DeepSoundServer
         private UserRec User(int id) => Users.FirstOrDefault(u => u.Id == id);
         private TrackRec Track(int id) => Tracks.FirstOrDefault(t => t.Id == id);
         private AlbumRec Album(int id) => Albums.FirstOrDefault(a => a.Id == id);
+        private GenreRec Genre(int id) => Genres.FirstOrDefault(g => g.Id == id);
 
         private static bool CanSee(TrackRec t, UserRec me) => t.Availability == 0 || t.UserId == me?.Id;
         private static bool CanSee(PlaylistRec p, UserRec me) => p.Privacy == 0 || p.UserId == me?.Id;
@@ -635,6 +635,9 @@ namespace DeepSoundServer
             if (string.IsNullOrEmpty(id) || id == "0") return c.Me;
             return User(c.Int("user_id", -1)) ?? throw new ApiException(404, "This user does not exist.");
         }
+
+        private IEnumerable<PlaylistRec> PlaylistsOf(UserRec user, Call c) =>
+            Playlists.Where(p => p.UserId == user.Id && CanSee(p, c.Caller)).OrderByDescending(p => p.Time);
 
         private IEnumerable<TrackRec> FavouritesOf(UserRec user, Call c) =>
             Favourites.Where(f => f.UserId == user.Id).OrderByDescending(f => f.Time).Select(f => Track(f.TrackId))
@@ -746,7 +749,7 @@ namespace DeepSoundServer
                 OrgDescription = t.Description, Lyrics = t.Lyrics, Tags = t.Tags, TagsDefault = t.Tags, TagsArray = tags, TagsFiltered = tags,
                 Thumbnail = c.Url(t.Thumbnail), ThumbnailOriginal = c.Url(t.Thumbnail),
                 AudioLocation = ListenUrl(t, c), AudioLocationOriginal = c.Url(t.Audio), Url = url, SecureUrl = url, Src = "",
-                CategoryId = t.CategoryId, CategoryName = Genres.FirstOrDefault(g => g.Id == t.CategoryId)?.Name ?? "",
+                CategoryId = t.CategoryId, CategoryName = Genre(t.CategoryId)?.Name ?? "",
                 AlbumId = t.AlbumId, AlbumName = Album(t.AlbumId)?.Title ?? "", Availability = t.Availability,
                 AgeRestriction = t.AgeRestriction, AllowDownloads = t.AllowDownloads, DisplayEmbed = 1, Price = t.Price,
                 Time = t.Time, TimeFormatted = Ago(t.Time), Registered = Date(t.Time), Duration = t.Duration, DemoDuration = "", DemoTrack = "",
@@ -765,7 +768,7 @@ namespace DeepSoundServer
             return new DataAlbumsObject
             {
                 Id = a.Id, AlbumId = a.AlbumId, UserId = a.UserId, Title = a.Title, Description = a.Description, CategoryId = a.CategoryId,
-                CategoryName = Genres.FirstOrDefault(g => g.Id == a.CategoryId)?.Name ?? "", Thumbnail = c.Url(a.Thumbnail),
+                CategoryName = Genre(a.CategoryId)?.Name ?? "", Thumbnail = c.Url(a.Thumbnail),
                 ThumbnailOriginal = c.Url(a.Thumbnail), Time = a.Time, TimeFormatted = Ago(a.Time), Registered = Date(a.Time),
                 Price = a.Price, Url = c.BaseUrl + "/album/" + a.AlbumId, CountSongs = Visible(c).Count(t => t.AlbumId == a.Id).ToString(),
                 IsOwner = owner, IsPurchased = owner, Publisher = publisher, UserData = publisher
@@ -788,14 +791,15 @@ namespace DeepSoundServer
         private FeedDataObject ToFeed(ActivityRec a, TrackRec t, Call c)
         {
             var album = Album(t.AlbumId);
+            var sound = ToSound(t, c);
             return new FeedDataObject
             {
                 AId = a.Id, ActivityText = a.Type == "favourite" ? "added a song to their favourites" : "uploaded a new song",
-                ActivityTime = a.Time, ActivityTimeFormatted = Ago(a.Time), AlbumText = album?.Title ?? "",
+                ActivityTime = a.Time, ActivityTimeFormatted = Ago(a.Time), AlbumText = sound.AlbumName,
                 Album = album == null ? null : ToAlbum(album, c), SId = t.Id, SAudioId = t.AudioId, SName = t.Title,
-                SCategory = Genres.FirstOrDefault(g => g.Id == t.CategoryId)?.Name ?? "", SDuration = t.Duration, SPrice = t.Price,
-                SThumbnail = c.Url(t.Thumbnail), STime = t.Time, SUrl = c.BaseUrl + "/track/" + t.AudioId, IsSongOwner = c.Caller?.Id == t.UserId,
-                UserData = ToUser(User(a.UserId), c), TrackData = ToSound(t, c)
+                SCategory = sound.CategoryName, SDuration = t.Duration, SPrice = t.Price,
+                SThumbnail = sound.Thumbnail, STime = t.Time, SUrl = sound.Url, IsSongOwner = sound.IsOwner == true,
+                UserData = ToUser(User(a.UserId), c), TrackData = sound
             };
         }
 
