@@ -276,7 +276,12 @@ namespace DeepSoundDesktop.SQLite
                 List<TTable> rows;
                 lock (Lock) rows = Connection.Table<TTable>().ToList();
 
-                return rows.Count == 0 ? null : new ObservableCollection<TOut>(rows.Select(row => ConvertRow<TOut>(row)));
+                if (rows.Count == 0) return null;
+
+                var source = PropertiesByName(typeof(TTable));
+                var targets = PropertiesByName(typeof(TOut)).Values
+                    .Where(target => target.CanWrite && target.GetIndexParameters().Length == 0 && source.ContainsKey(target.Name)).ToList();
+                return new ObservableCollection<TOut>(rows.Select(row => ConvertRow<TOut>(row, source, targets)));
             }
             catch (Exception exception)
             {
@@ -286,22 +291,19 @@ namespace DeepSoundDesktop.SQLite
         }
 
         /// <summary>
-        ///     Copies the row's properties by name into a new TOut; a column that a table keeps as a
-        ///     JSON string (Publisher, Songs, TagsArray…) is read back into the property's own type.
+        ///     Copies the row's properties into the same-named targets of a new TOut; a column that a
+        ///     table keeps as a JSON string (Publisher, Songs, TagsArray…) is read back into the
+        ///     property's own type.
         /// </summary>
-        private static TOut ConvertRow<TOut>(object row) where TOut : new()
+        private static TOut ConvertRow<TOut>(object row, Dictionary<string, PropertyInfo> source, List<PropertyInfo> targets) where TOut : new()
         {
             var result = new TOut();
-            var source = PropertiesByName(row.GetType());
 
-            foreach (var target in PropertiesByName(typeof(TOut)).Values)
+            foreach (var target in targets)
             {
-                if (!target.CanWrite || target.GetIndexParameters().Length > 0 || !source.TryGetValue(target.Name, out var property))
-                    continue;
-
                 try
                 {
-                    var value = property.GetValue(row);
+                    var value = source[target.Name].GetValue(row);
                     if (value == null) continue;
 
                     if (target.PropertyType.IsInstanceOfType(value))
