@@ -420,11 +420,6 @@ namespace DeepSoundDesktop.Forms
             }
         }
 
-        private void BtnClosePaidSong_OnClick(object sender, RoutedEventArgs e)
-        {
-            PaidSongDialog.IsOpen = false;
-        }
-
         #endregion
     }
 }

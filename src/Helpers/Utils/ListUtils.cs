@@ -46,7 +46,7 @@ namespace DeepSoundDesktop.Helpers.Utils
                 {
                     OnUi(() => Replace(GenresList, result.Data));
 
-                    new SqLiteDatabase().Insert_ToGenresCategoriesTable(result.Data.Select(genre => new GenresCategoriesTb
+                    await Task.Run(() => new SqLiteDatabase().Insert_ToGenresCategoriesTable(result.Data.Select(genre => new GenresCategoriesTb
                     {
                         Id = genre.Id,
                         CateogryName = IMethods.HtmlDecodestring(genre.CateogryName),
@@ -54,7 +54,7 @@ namespace DeepSoundDesktop.Helpers.Utils
                         Color = genre.Color,
                         BackgroundThumb = genre.BackgroundThumb,
                         Tracks = genre.Tracks
-                    }).ToList());
+                    }).ToList()));
                 }
             }
             catch (Exception exception)
