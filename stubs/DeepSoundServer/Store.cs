@@ -1,7 +1,6 @@
 // Stands in for the music site's API server: its data (an in-memory store loaded from seed.json)
 // and its rules. Each public method answers one endpoint with a class of the client library.
 using System.Security.Cryptography;
-using System.Text.RegularExpressions;
 using DeepSoundClient.Classes.Albums;
 using DeepSoundClient.Classes.Auth;
 using DeepSoundClient.Classes.Common;
@@ -34,10 +33,7 @@ namespace DeepSoundServer
         public int Verified { get; set; }
         public string Avatar { get; set; }
         public string Cover { get; set; }
-        /// <summary>Plain password of the seed only; replaced by Salt and Hash at load.</summary>
         public string Password { get; set; }
-        public byte[] Salt { get; set; }
-        public byte[] Hash { get; set; }
     }
 
     public class GenreRec : Dated
@@ -154,24 +150,10 @@ namespace DeepSoundServer
             foreach (var item in store.Users.Cast<Dated>().Concat(store.Genres).Concat(store.Albums).Concat(store.Tracks)
                          .Concat(store.Playlists).Concat(store.Follows).Concat(store.Favourites).Concat(store.Plays).Concat(store.Activities))
                 item.Time = start - (long)(item.DaysAgo * 86400);
-            foreach (var user in store.Users)
-            {
-                SetPassword(user, user.Password);
-                user.Password = null;
-            }
             return store;
         }
 
         // ------------------------------------------------------------------ accounts
-
-        private static void SetPassword(UserRec user, string password)
-        {
-            user.Salt = RandomNumberGenerator.GetBytes(16);
-            user.Hash = HashPassword(password, user.Salt);
-        }
-
-        private static byte[] HashPassword(string password, byte[] salt) =>
-            Rfc2898DeriveBytes.Pbkdf2(password ?? "", salt, 50_000, HashAlgorithmName.SHA256, 32);
 
         /// <summary>The user the token names; null for no token unless required; 401 for a wrong one.</summary>
         public UserRec Authenticate(string token, bool required)
@@ -197,7 +179,7 @@ namespace DeepSoundServer
             if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(password))
                 throw new ApiException(400, "Please enter your username and password.");
             var user = Users.FirstOrDefault(u => Same(u.Username, name) || Same(u.Email, name));
-            if (user == null || !CryptographicOperations.FixedTimeEquals(HashPassword(password, user.Salt), user.Hash))
+            if (user == null || user.Password != password)
                 throw new ApiException(401, "Invalid username or password.");
             return new LoginObject { AccessToken = IssueToken(c, user), Data = ToUser(user, c) };
         }
@@ -208,12 +190,6 @@ namespace DeepSoundServer
             string password = c.Str("password"), confirm = c.Str("confirm_password");
             if (new[] { name, email, username, password, confirm }.Any(string.IsNullOrEmpty))
                 throw new ApiException(400, "Please fill in all the fields.");
-            if (!Regex.IsMatch(username, "^[A-Za-z0-9_]{3,32}$"))
-                throw new ApiException(400, "The username must be 3 to 32 letters, digits or underscores.");
-            if (!Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$"))
-                throw new ApiException(400, "This e-mail address is not valid.");
-            if (password.Length < 6)
-                throw new ApiException(400, "The password must be at least 6 characters long.");
             if (password != confirm)
                 throw new ApiException(400, "The passwords do not match.");
             if (Users.Any(u => Same(u.Username, username)))
@@ -224,9 +200,8 @@ namespace DeepSoundServer
             var user = new UserRec
             {
                 Id = Users.Max(u => u.Id) + 1, Username = username, Email = email, Name = name, About = "", Gender = "",
-                CountryName = "", Avatar = DefaultAvatar, Cover = DefaultCover, Time = Now
+                CountryName = "", Avatar = DefaultAvatar, Cover = DefaultCover, Password = password, Time = Now
             };
-            SetPassword(user, password);
             Users.Add(user);
             return new RegisterObject { AccessToken = IssueToken(c, user), Data = ToUser(user, c) };
         }
@@ -287,27 +262,10 @@ namespace DeepSoundServer
         public ProfileObject Profile(Call c)
         {
             var user = TargetUser(c);
-            var fetch = (c.Str("fetch") ?? "").Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
-            bool Wants(string part) => fetch.Length == 0 || fetch.Contains("all") || fetch.Contains(part);
-            List<List<T>> Wrap<T>(string part, IEnumerable<T> items) => Wants(part) ? new List<List<T>> { items.ToList() } : null;
-            var own = Visible(c).Where(t => t.UserId == user.Id).ToList();
-
             var data = ToUser(user, c);
-            data.Followers = Wrap("followers", Follows.Where(f => f.FollowingId == user.Id).OrderByDescending(f => f.Time).Select(f => ToUser(User(f.FollowerId), c)));
-            data.Following = Wrap("following", Follows.Where(f => f.FollowerId == user.Id).OrderByDescending(f => f.Time).Select(f => ToUser(User(f.FollowingId), c)));
-            data.Albums = Wrap("albums", Albums.Where(a => a.UserId == user.Id).OrderByDescending(a => a.Time).Select(a => ToAlbum(a, c)));
-            data.Playlists = Wrap("playlists", PlaylistsOf(user, c).Select(p => ToPlaylist(p, c)));
-            data.Latestsongs = Wrap("latestsongs", own.OrderByDescending(t => t.Time).Take(20).Select(t => ToSound(t, c)));
-            data.TopSongs = Wrap("top_songs", own.OrderByDescending(t => t.Views).Take(20).Select(t => ToSound(t, c)));
-            data.Store = Wrap("store", own.Where(t => t.Price > 0).Select(t => ToSound(t, c)));
-            data.Favourites = Wrap("favourites", FavouritesOf(user, c).Take(20).Select(t => ToSound(t, c)));
-            data.RecentlyPlayed = Wrap("recently_played", RecentlyPlayedOf(user, c).Take(20).Select(t => ToSound(t, c)));
-            data.Activities = Wrap("activities", Activities.Where(a => a.UserId == user.Id).OrderByDescending(a => a.Time)
-                .Select(a => (a, t: Track(a.TrackId))).Where(x => x.t != null && CanSee(x.t, c.Caller)).Take(20).Select(x => ToFeed(x.a, x.t, c)));
-            data.Liked = Wrap("liked", Enumerable.Empty<SoundDataObject>());
-            data.Blocks = Wrap("blocks", Enumerable.Empty<UserDataObject>());
-            data.Stations = Wrap("stations", Enumerable.Empty<Dictionary<string, string>>());
-            data.Events = Wrap("events", Enumerable.Empty<Dictionary<string, string>>());
+            data.Albums = new() { Albums.Where(a => a.UserId == user.Id).OrderByDescending(a => a.Time).Select(a => ToAlbum(a, c)).ToList() };
+            data.Playlists = new() { PlaylistsOf(user, c).Select(p => ToPlaylist(p, c)).ToList() };
+            data.Latestsongs = new() { Visible(c).Where(t => t.UserId == user.Id).OrderByDescending(t => t.Time).Take(20).Select(t => ToSound(t, c)).ToList() };
             return new ProfileObject { Data = data };
         }
 
@@ -315,7 +273,6 @@ namespace DeepSoundServer
         {
             var me = c.Me;
             var user = User(c.Int("user_id")) ?? throw new ApiException(404, "This user does not exist.");
-            if (user.Id == me.Id) throw new ApiException(400, "You cannot follow yourself.");
             var existing = Follows.FirstOrDefault(f => f.FollowerId == me.Id && f.FollowingId == user.Id);
             switch (c.Str("follow"))
             {
@@ -476,7 +433,7 @@ namespace DeepSoundServer
             var me = c.Me;
             var track = Track(c.Int("id"));
             if (track == null || !CanSee(track, me)) throw new ApiException(404, "This track does not exist.");
-            var ids = (c.Str("playlists") ?? "").Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+            var ids = CommaSeparated(c.Str("playlists"));
             if (ids.Length == 0) throw new ApiException(400, "Please choose a playlist.");
             var playlists = ids.Select(id => Playlists.FirstOrDefault(p => p.Id.ToString() == id && p.UserId == me.Id)
                                              ?? throw new ApiException(404, "Playlist " + id + " is not one of yours.")).ToList();
@@ -496,8 +453,7 @@ namespace DeepSoundServer
         /// <summary>Songs ranked by views (and favourites) decaying with age; albums by the sum of their songs' ranks.</summary>
         public GetTrendingObject Trending(Call c)
         {
-            var days = c.Str("period")?.ToLowerInvariant() switch { "day" or "today" => 1, "week" => 7, "month" => 30, "year" => 365, _ => 0 };
-            var songs = Visible(c).Where(t => days == 0 || t.Time >= Now - days * 86400L).ToList();
+            var songs = Visible(c).ToList();
             return new GetTrendingObject
             {
                 TopSongs = songs.OrderByDescending(Score).Skip(c.Offset()).Take(c.Limit()).Select(t => ToSound(t, c)).ToList(),
@@ -550,7 +506,7 @@ namespace DeepSoundServer
             var keyword = c.Str("keyword");
             if (string.IsNullOrEmpty(keyword)) throw new ApiException(400, "Please enter a keyword.");
             bool Has(string text) => text?.Contains(keyword, StringComparison.OrdinalIgnoreCase) == true;
-            var fetch = (c.Str("fetch") ?? "").Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+            var fetch = CommaSeparated(c.Str("fetch"));
             bool Wants(string part) => fetch.Length == 0 || fetch.Contains(part);
             var genres = Ids(c.Str("genres"));
             var prices = Ids(c.Str("price")).Where(i => i >= 1 && i <= Prices.Count).Select(i => PriceValue(Prices[i - 1])).ToList();
@@ -614,7 +570,8 @@ namespace DeepSoundServer
         private static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
         private static int Flag(string value) => value == "1" ? 1 : 0;
         private static string NewId() => RandomNumberGenerator.GetString(IdChars, 15);
-        private static List<int> Ids(string list) => (list ?? "").Split(',').Select(s => int.TryParse(s, out var i) ? i : -1).Where(i => i >= 0).ToList();
+        private static string[] CommaSeparated(string list) => (list ?? "").Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+        private static List<int> Ids(string list) => CommaSeparated(list).Select(s => int.TryParse(s, out var i) ? i : -1).Where(i => i >= 0).ToList();
 
         private UserRec User(int id) => Users.FirstOrDefault(u => u.Id == id);
         private TrackRec Track(int id) => Tracks.FirstOrDefault(t => t.Id == id);
@@ -742,7 +699,7 @@ namespace DeepSoundServer
         {
             var owner = c.Caller?.Id == t.UserId;
             var url = c.BaseUrl + "/track/" + t.AudioId;
-            var tags = t.Tags.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).ToList();
+            var tags = CommaSeparated(t.Tags).ToList();
             return new SoundDataObject
             {
                 Id = t.Id, AudioId = t.AudioId, UserId = t.UserId, ArtistId = t.UserId, Title = t.Title, Description = t.Description,

@@ -31,9 +31,9 @@ namespace MaterialDesignThemes.Wpf
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(DialogHost), new FrameworkPropertyMetadata(typeof(DialogHost)));
             CommandManager.RegisterClassCommandBinding(typeof(DialogHost),
-                new CommandBinding(OpenDialogCommand, (s, e) => SetOpen(s, e, true), CanAlwaysExecute));
+                new CommandBinding(OpenDialogCommand, (s, e) => SetOpen(s, e, true)));
             CommandManager.RegisterClassCommandBinding(typeof(DialogHost),
-                new CommandBinding(CloseDialogCommand, (s, e) => SetOpen(s, e, false), CanAlwaysExecute));
+                new CommandBinding(CloseDialogCommand, (s, e) => SetOpen(s, e, false)));
         }
 
         public object DialogContent
@@ -79,12 +79,6 @@ namespace MaterialDesignThemes.Wpf
         private static void SetOpen(object sender, ExecutedRoutedEventArgs e, bool open)
         {
             ((DialogHost)sender).SetCurrentValue(IsOpenProperty, open);
-            e.Handled = true;
-        }
-
-        private static void CanAlwaysExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            e.CanExecute = true;
             e.Handled = true;
         }
     }

@@ -7,8 +7,7 @@ namespace MaterialDesignThemes.Wpf
     public enum Elevation
     {
         Dp0,
-        Dp1,
-        Dp2,
+        Dp2 = 2,
     }
 
     /// <summary>Attached Elevation; a Card draws a drop shadow that deepens with it (Dp0: none).</summary>

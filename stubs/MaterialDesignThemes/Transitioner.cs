@@ -28,9 +28,9 @@ namespace MaterialDesignThemes.Wpf
             SelectedIndexProperty.OverrideMetadata(typeof(Transitioner),
                 new FrameworkPropertyMetadata(-1, null, CoerceSelectedIndex));
             CommandManager.RegisterClassCommandBinding(typeof(Transitioner),
-                new CommandBinding(MoveNextCommand, (s, e) => Move(s, e, 1), CanAlwaysExecute));
+                new CommandBinding(MoveNextCommand, (s, e) => Move(s, e, 1)));
             CommandManager.RegisterClassCommandBinding(typeof(Transitioner),
-                new CommandBinding(MovePreviousCommand, (s, e) => Move(s, e, -1), CanAlwaysExecute));
+                new CommandBinding(MovePreviousCommand, (s, e) => Move(s, e, -1)));
         }
 
         private static object CoerceSelectedIndex(DependencyObject d, object value)
@@ -85,12 +85,6 @@ namespace MaterialDesignThemes.Wpf
             var index = transitioner.SelectedIndex + step;
             if (index >= 0 && index < transitioner.Items.Count)
                 transitioner.SetCurrentValue(SelectedIndexProperty, index);
-            e.Handled = true;
-        }
-
-        private static void CanAlwaysExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            e.CanExecute = true;
             e.Handled = true;
         }
     }

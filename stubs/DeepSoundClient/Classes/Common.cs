@@ -92,8 +92,6 @@ namespace DeepSoundClient.Classes.Common
             [JsonProperty("wowonder_domain_uri")] public string WowonderDomainUri { get; set; }
             [JsonProperty("wowonder_img")] public string WowonderImg { get; set; }
             [JsonProperty("wowonder_login")] public string WowonderLogin { get; set; }
-            [JsonProperty("blog_categories")] public Dictionary<string, string> BlogCategories { get; set; }
-            [JsonProperty("products_categories")] public Dictionary<string, string> ProductsCategories { get; set; }
         }
     }
 

@@ -3,7 +3,6 @@
 // for the single-member structs some results use.
 using DeepSoundClient.Classes.Albums;
 using DeepSoundClient.Classes.Playlist;
-using DeepSoundClient.Classes.User;
 using Newtonsoft.Json;
 
 namespace DeepSoundClient.Classes.Global
@@ -78,7 +77,7 @@ namespace DeepSoundClient.Classes.Global
     }
 
     /// <summary>
-    /// A user. The 14 list members (Followers … Events) are the only non-primitive members; each
+    /// A user. The list members (Albums, Playlists, Latestsongs) are the only non-primitive members; each
     /// holds its items in its first element ([[item, item, …]]), as the profile screen reads them.
     /// </summary>
     public class UserDataObject
@@ -123,20 +122,9 @@ namespace DeepSoundClient.Classes.Global
         [JsonProperty("is_following")] public string IsFollowing { get; set; }
         [JsonProperty("is_bloked")] public bool IsBloked { get; set; }
         [JsonProperty("last_follow_id")] public int LastFollowId { get; set; }
-        [JsonProperty("followers")] public List<List<UserDataObject>> Followers { get; set; }
-        [JsonProperty("following")] public List<List<UserDataObject>> Following { get; set; }
         [JsonProperty("albums")] public List<List<DataAlbumsObject>> Albums { get; set; }
         [JsonProperty("playlists")] public List<List<PlaylistDataObject>> Playlists { get; set; }
-        [JsonProperty("blocks")] public List<List<UserDataObject>> Blocks { get; set; }
-        [JsonProperty("favourites")] public List<List<SoundDataObject>> Favourites { get; set; }
-        [JsonProperty("recently_played")] public List<List<SoundDataObject>> RecentlyPlayed { get; set; }
-        [JsonProperty("liked")] public List<List<SoundDataObject>> Liked { get; set; }
-        [JsonProperty("activities")] public List<List<FeedDataObject>> Activities { get; set; }
         [JsonProperty("latestsongs")] public List<List<SoundDataObject>> Latestsongs { get; set; }
-        [JsonProperty("top_songs")] public List<List<SoundDataObject>> TopSongs { get; set; }
-        [JsonProperty("store")] public List<List<SoundDataObject>> Store { get; set; }
-        [JsonProperty("stations")] public List<List<Dictionary<string, string>>> Stations { get; set; }
-        [JsonProperty("events")] public List<List<Dictionary<string, string>>> Events { get; set; }
     }
 
     /// <summary>Result of every failed request (any non-2xx status; an unreachable server throws instead).</summary>
