@@ -26,14 +26,18 @@ namespace DeepSoundDesktop.Forms
     {
         #region Variables
 
-        /// <summary>Set by the caller right after construction; shown as the first page on Loaded.</summary>
+        /// <summary>
+        /// Set by the caller right after construction; shown as the first page on Loaded.
+        /// </summary>
         public UC_Home _ucHome;
 
         public AudioPlayer AudioPlayer;
 
         public SoundDataObject CurrentTrack;
 
-        /// <summary>Holds the UC_Favourites page once the menu has created it.</summary>
+        /// <summary>
+        /// Holds the UC_Favourites page once the menu has created it.
+        /// </summary>
         public ObservableCollection<UserControl> UcFavouritesList { get; } = new ObservableCollection<UserControl>();
 
         private UC_Discover _ucDiscover;
@@ -45,7 +49,9 @@ namespace DeepSoundDesktop.Forms
         private UC_SelectFileToUpload _ucSelectFileToUpload;
         private UC_Search _ucSearch;
 
-        /// <summary>The page chosen in the menu (or the search page); appended pages lie over it.</summary>
+        /// <summary>
+        /// The page chosen in the menu (or the search page); appended pages lie over it.
+        /// </summary>
         private UserControl _menuPage;
         private readonly List<UserControl> _appendedPages = new List<UserControl>();
 
@@ -294,62 +300,118 @@ namespace DeepSoundDesktop.Forms
 
         private void BtnPlayPause_OnClick(object sender, RoutedEventArgs e)
         {
-            AudioPlayer.TogglePlayPause();
+            try
+            {
+                AudioPlayer.TogglePlayPause();
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
+            }
         }
 
         private void BtnPrevious_OnClick(object sender, RoutedEventArgs e)
         {
-            if (CurrentTrack == null) return;
+            try
+            {
+                if (CurrentTrack == null) return;
 
-            // Opening the next stream can take a while, so it runs off the UI thread like the
-            // screens' own play calls.
-            Task.Run(AudioPlayer.PreviousSong);
+                // Opening the next stream can take a while, so it runs off the UI thread like the
+                // screens' own play calls.
+                Task.Run(AudioPlayer.PreviousSong);
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
+            }
         }
 
         private void BtnNext_OnClick(object sender, RoutedEventArgs e)
         {
-            if (CurrentTrack == null) return;
+            try
+            {
+                if (CurrentTrack == null) return;
 
-            Task.Run(AudioPlayer.NextSong);
+                Task.Run(AudioPlayer.NextSong);
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
+            }
         }
 
         private void BtnShuffle_OnClick(object sender, RoutedEventArgs e)
         {
-            // ShuffleList also switches the icon inside BtnShuffle.
-            AudioPlayer.ShuffleList();
+            try
+            {
+                // ShuffleList also switches the icon inside BtnShuffle.
+                AudioPlayer.ShuffleList();
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
+            }
         }
 
         private void BtnRepeat_OnClick(object sender, RoutedEventArgs e)
         {
-            AudioPlayer.isRepeat = !AudioPlayer.isRepeat;
-            IconRepeat.Kind = AudioPlayer.isRepeat ? PackIconKind.Repeat : PackIconKind.RepeatOff;
+            try
+            {
+                AudioPlayer.isRepeat = !AudioPlayer.isRepeat;
+                IconRepeat.Kind = AudioPlayer.isRepeat ? PackIconKind.Repeat : PackIconKind.RepeatOff;
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
+            }
         }
 
         private void SliderSongProgress_OnPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // The player's timer moves the slider every second; only a release of the mouse on it
-            // (a click on the track or the end of a thumb drag) is a seek by the user.
-            if (AudioPlayer.GetLenghtInSeconds() > 0)
-                AudioPlayer.SetPosition(SliderSongProgress.Value);
+            try
+            {
+                // The player's timer moves the slider every second; only a release of the mouse on it
+                // (a click on the track or the end of a thumb drag) is a seek by the user.
+                if (AudioPlayer.GetLenghtInSeconds() > 0)
+                    AudioPlayer.SetPosition(SliderSongProgress.Value);
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
+            }
         }
 
         private void SliderVolume_OnValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            AudioPlayer.SetAudioVolume((float)e.NewValue);
-            IconVolume.Kind = PackIconKind.VolumeHigh;
+            try
+            {
+                AudioPlayer.SetAudioVolume((float)e.NewValue);
+                IconVolume.Kind = PackIconKind.VolumeHigh;
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
+            }
         }
 
         private void BtnMute_OnClick(object sender, RoutedEventArgs e)
         {
-            if (IconVolume.Kind == PackIconKind.VolumeOff)
+            try
             {
-                AudioPlayer.SetAudioVolume((float)SliderVolume.Value);
-                IconVolume.Kind = PackIconKind.VolumeHigh;
+                if (IconVolume.Kind == PackIconKind.VolumeOff)
+                {
+                    AudioPlayer.SetAudioVolume((float)SliderVolume.Value);
+                    IconVolume.Kind = PackIconKind.VolumeHigh;
+                }
+                else
+                {
+                    AudioPlayer.SetAudioMute();
+                    IconVolume.Kind = PackIconKind.VolumeOff;
+                }
             }
-            else
+            catch (Exception exception)
             {
-                AudioPlayer.SetAudioMute();
-                IconVolume.Kind = PackIconKind.VolumeOff;
+                IMethods.DisplayReportResultTrack(exception);
             }
         }
 
@@ -390,7 +452,9 @@ namespace DeepSoundDesktop.Forms
             }
         }
 
-        /// <summary>Called when the free part of a paid song is over: asks the user to buy it on the website.</summary>
+        /// <summary>
+        /// Called when the free part of a paid song is over: asks the user to buy it on the website.
+        /// </summary>
         public void ShowPaidSongPopOut()
         {
             try

@@ -125,27 +125,11 @@ namespace DeepSoundDesktop.Functions
         }
 
         /// <summary>
-        ///     "#e32636", "#ffe32636" or a colour name to a Color; gray when the text is no colour.
+        ///     "#e32636" to a Color.
         /// </summary>
         public static Color ConvertStringToColor(string hexColor)
         {
-            try
-            {
-                if (!string.IsNullOrWhiteSpace(hexColor))
-                {
-                    var text = hexColor.Trim();
-                    if (!text.StartsWith("#") && text.All(Uri.IsHexDigit))
-                        text = "#" + text;
-                    if (ColorConverter.ConvertFromString(text) is Color color)
-                        return color;
-                }
-            }
-            catch (Exception exception)
-            {
-                DisplayReportResultTrack(exception);
-            }
-
-            return Colors.Gray;
+            return (Color)ColorConverter.ConvertFromString(hexColor);
         }
 
         public static class Time
@@ -195,7 +179,7 @@ namespace DeepSoundDesktop.Functions
 
         /// <summary>
         ///     The cached copy of an image when there is one, else the image at its URL; null for no URL.
-        ///     Callable from any thread: an image that cannot be frozen is made on the UI thread.
+        ///     Callable from any thread: an image loaded from its URL is made on the UI thread.
         /// </summary>
         public static BitmapImage GetImageFromCache(string folder, string url)
         {
@@ -218,23 +202,22 @@ namespace DeepSoundDesktop.Functions
                     }
                     catch (Exception exception)
                     {
-                        // A damaged cache file: drop it and use the URL.
+                        // A cache file that cannot be read: use the URL.
                         DisplayReportResultTrack(exception);
-                        File.Delete(path);
                     }
                 }
 
                 if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) return null;
 
-                var dispatcher = Application.Current?.Dispatcher;
-                if (dispatcher != null && !dispatcher.CheckAccess())
-                    return dispatcher.Invoke(() => GetImageFromCache(folder, url));
-
-                var image = new BitmapImage();
-                image.BeginInit();
-                image.UriSource = uri;
-                image.EndInit();
-                if (image.CanFreeze) image.Freeze();
+                BitmapImage image = null;
+                RunOnUiThread(() =>
+                {
+                    image = new BitmapImage();
+                    image.BeginInit();
+                    image.UriSource = uri;
+                    image.EndInit();
+                    if (image.CanFreeze) image.Freeze();
+                });
                 return image;
             }
             catch (Exception exception)
@@ -263,9 +246,7 @@ namespace DeepSoundDesktop.Functions
 
                         var bytes = await Http.GetByteArrayAsync(url).ConfigureAwait(false);
                         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-                        var temp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
-                        await File.WriteAllBytesAsync(temp, bytes).ConfigureAwait(false);
-                        File.Move(temp, path, true);
+                        await File.WriteAllBytesAsync(path, bytes).ConfigureAwait(false);
                     }
                     catch (Exception exception)
                     {
@@ -360,6 +341,23 @@ namespace DeepSoundDesktop.Functions
 
         #endregion
 
+        #region Threads
+
+        /// <summary>
+        ///     Runs the action on the UI thread: at once when called there (or when there is no
+        ///     application), else through its dispatcher.
+        /// </summary>
+        public static void RunOnUiThread(Action action)
+        {
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher == null || dispatcher.CheckAccess())
+                action();
+            else
+                dispatcher.Invoke(action);
+        }
+
+        #endregion
+
         #region Language
 
         /// <summary>
@@ -390,17 +388,11 @@ namespace DeepSoundDesktop.Functions
                 CultureInfo.DefaultThreadCurrentCulture = culture;
                 CultureInfo.DefaultThreadCurrentUICulture = culture;
 
-                void Apply()
+                RunOnUiThread(() =>
                 {
                     Thread.CurrentThread.CurrentCulture = culture;
                     Thread.CurrentThread.CurrentUICulture = culture;
-                }
-
-                var dispatcher = Application.Current?.Dispatcher;
-                if (dispatcher == null || dispatcher.CheckAccess())
-                    Apply();
-                else
-                    dispatcher.Invoke(Apply);
+                });
             }
             catch (Exception exception)
             {
@@ -418,10 +410,19 @@ namespace DeepSoundDesktop.Functions
     /// </summary>
     public static class IMethodsExtensions
     {
-        public static void DisplayReportResultTrack(this Exception exception) => IMethods.DisplayReportResultTrack(exception);
+        public static void DisplayReportResultTrack(this Exception exception)
+        {
+            IMethods.DisplayReportResultTrack(exception);
+        }
 
-        public static string HtmlDecodestring(this string text) => IMethods.HtmlDecodestring(text);
+        public static string HtmlDecodestring(this string text)
+        {
+            return IMethods.HtmlDecodestring(text);
+        }
 
-        public static void SetPlayedButton(this Button button) => IMethods.SetPlayedButton(button);
+        public static void SetPlayedButton(this Button button)
+        {
+            IMethods.SetPlayedButton(button);
+        }
     }
 }

@@ -109,29 +109,53 @@ namespace DeepSoundDesktop.SQLite
             }
         }
 
-        public SettingsAppTb GetSettingsApp() => First<SettingsAppTb>();
+        public SettingsAppTb GetSettingsApp()
+        {
+            return First<SettingsAppTb>();
+        }
 
         #endregion
 
         #region Login And Options
 
-        public void Insert_To_LoginTable(LoginDataTb login) => Replace(new[] { login });
+        public void Insert_To_LoginTable(LoginDataTb login)
+        {
+            Replace(new[] { login });
+        }
 
-        public LoginDataTb Get_From_LoginTable() => First<LoginDataTb>();
+        public LoginDataTb Get_From_LoginTable()
+        {
+            return First<LoginDataTb>();
+        }
 
-        public void Insert_To_OptionsTable(OptionsTb options) => Replace(new[] { options });
+        public void Insert_To_OptionsTable(OptionsTb options)
+        {
+            Replace(new[] { options });
+        }
 
         #endregion
 
         #region Songs
 
-        public void Insert_To_WeeklyTopTable(IEnumerable<WeeklyTopTb> list) => Replace(list);
+        public void Insert_To_WeeklyTopTable(IEnumerable<WeeklyTopTb> list)
+        {
+            Replace(list);
+        }
 
-        public ObservableCollection<SongDataClass> Get_From_WeeklyTopTable() => ReadAll<WeeklyTopTb, SongDataClass>();
+        public ObservableCollection<SongDataClass> Get_From_WeeklyTopTable()
+        {
+            return ReadAll<WeeklyTopTb, SongDataClass>();
+        }
 
-        public void Insert_ToTopSongsTable(IEnumerable<TopSongsTb> list) => Replace(list);
+        public void Insert_ToTopSongsTable(IEnumerable<TopSongsTb> list)
+        {
+            Replace(list);
+        }
 
-        public ObservableCollection<SongDataClass> Get_From_TopSongsTable() => ReadAll<TopSongsTb, SongDataClass>();
+        public ObservableCollection<SongDataClass> Get_From_TopSongsTable()
+        {
+            return ReadAll<TopSongsTb, SongDataClass>();
+        }
 
         /// <summary>
         ///     The song just played goes first (as the screen inserts it at the top), so the table reads
@@ -161,15 +185,30 @@ namespace DeepSoundDesktop.SQLite
             }
         }
 
-        public void Insert_To_RecentlyPlayedTable(IEnumerable<RecentlyPlayedTb> list) => Replace(list);
+        public void Insert_To_RecentlyPlayedTable(IEnumerable<RecentlyPlayedTb> list)
+        {
+            Replace(list);
+        }
 
-        public ObservableCollection<SongDataClass> Get_From_RecentlyPlayedTable() => ReadAll<RecentlyPlayedTb, SongDataClass>();
+        public ObservableCollection<SongDataClass> Get_From_RecentlyPlayedTable()
+        {
+            return ReadAll<RecentlyPlayedTb, SongDataClass>();
+        }
 
-        public void Insert_To_FavouritesTable(FavoriteTb song) => Replace(new[] { song });
+        public void Insert_To_FavouritesTable(FavoriteTb song)
+        {
+            Replace(new[] { song });
+        }
 
-        public void Insert_To_FavouritesTable(IEnumerable<FavoriteTb> list) => Replace(list);
+        public void Insert_To_FavouritesTable(IEnumerable<FavoriteTb> list)
+        {
+            Replace(list);
+        }
 
-        public ObservableCollection<SongDataClass> Get_From_FavouritesTable() => ReadAll<FavoriteTb, SongDataClass>();
+        public ObservableCollection<SongDataClass> Get_From_FavouritesTable()
+        {
+            return ReadAll<FavoriteTb, SongDataClass>();
+        }
 
         /// <summary>
         ///     Removes the favourite with this song's Id.
@@ -191,21 +230,45 @@ namespace DeepSoundDesktop.SQLite
 
         #region Albums, Playlists And Genres
 
-        public void Insert_To_AlbumsDataTable(IEnumerable<AlbumDataTb> list) => Replace(list);
+        public void Insert_To_AlbumsDataTable(IEnumerable<AlbumDataTb> list)
+        {
+            Replace(list);
+        }
 
-        public ObservableCollection<AlbumDataClass> Get_From_AlbumsDataTable() => ReadAll<AlbumDataTb, AlbumDataClass>();
+        public ObservableCollection<AlbumDataClass> Get_From_AlbumsDataTable()
+        {
+            return ReadAll<AlbumDataTb, AlbumDataClass>();
+        }
 
-        public void Insert_To_PlaylistsTable(IEnumerable<PlaylistTb> list) => Replace(list);
+        public void Insert_To_PlaylistsTable(IEnumerable<PlaylistTb> list)
+        {
+            Replace(list);
+        }
 
-        public ObservableCollection<PlaylistDataClass> Get_From_PlaylistsTable() => ReadAll<PlaylistTb, PlaylistDataClass>();
+        public ObservableCollection<PlaylistDataClass> Get_From_PlaylistsTable()
+        {
+            return ReadAll<PlaylistTb, PlaylistDataClass>();
+        }
 
-        public void Insert_To_MyPlaylistsTable(IEnumerable<MyPlaylistTb> list) => Replace(list);
+        public void Insert_To_MyPlaylistsTable(IEnumerable<MyPlaylistTb> list)
+        {
+            Replace(list);
+        }
 
-        public ObservableCollection<PlaylistDataClass> Get_From_MyPlaylistsTable() => ReadAll<MyPlaylistTb, PlaylistDataClass>();
+        public ObservableCollection<PlaylistDataClass> Get_From_MyPlaylistsTable()
+        {
+            return ReadAll<MyPlaylistTb, PlaylistDataClass>();
+        }
 
-        public void Insert_ToGenresCategoriesTable(IEnumerable<GenresCategoriesTb> list) => Replace(list);
+        public void Insert_ToGenresCategoriesTable(IEnumerable<GenresCategoriesTb> list)
+        {
+            Replace(list);
+        }
 
-        public ObservableCollection<GenresDataClass> Get_From_GenresCategoriesTable() => ReadAll<GenresCategoriesTb, GenresDataClass>();
+        public ObservableCollection<GenresDataClass> Get_From_GenresCategoriesTable()
+        {
+            return ReadAll<GenresCategoriesTb, GenresDataClass>();
+        }
 
         #endregion
 

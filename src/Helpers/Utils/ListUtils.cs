@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows;
 using DeepSoundClient.Classes.Common;
 using DeepSoundClient.Classes.User;
 using DeepSoundClient.Requests;
@@ -39,12 +38,12 @@ namespace DeepSoundDesktop.Helpers.Utils
             {
                 var stored = await Task.Run(() => new SqLiteDatabase().Get_From_GenresCategoriesTable());
                 if (stored != null)
-                    OnUi(() => Replace(GenresList, stored));
+                    IMethods.RunOnUiThread(() => Replace(GenresList, stored));
 
                 var (apiStatus, respond) = await RequestsAsync.User.GenresAsync();
                 if (apiStatus == 200 && respond is GenresObject { Data.Count: > 0 } result)
                 {
-                    OnUi(() => Replace(GenresList, result.Data));
+                    IMethods.RunOnUiThread(() => Replace(GenresList, result.Data));
 
                     await Task.Run(() => new SqLiteDatabase().Insert_ToGenresCategoriesTable(result.Data.Select(genre => new GenresCategoriesTb
                     {
@@ -69,7 +68,7 @@ namespace DeepSoundDesktop.Helpers.Utils
             {
                 var (apiStatus, respond) = await RequestsAsync.Common.GetPricesAsync();
                 if (apiStatus == 200 && respond is PricesObject { Data: not null } result)
-                    OnUi(() => Replace(PriceList, result.Data));
+                    IMethods.RunOnUiThread(() => Replace(PriceList, result.Data));
             }
             catch (Exception exception)
             {
@@ -103,18 +102,6 @@ namespace DeepSoundDesktop.Helpers.Utils
         {
             collection.Clear();
             collection.AddRange(items);
-        }
-
-        /// <summary>
-        ///     Bound collections change on the UI thread.
-        /// </summary>
-        private static void OnUi(Action action)
-        {
-            var dispatcher = Application.Current?.Dispatcher;
-            if (dispatcher == null || dispatcher.CheckAccess())
-                action();
-            else
-                dispatcher.Invoke(action);
         }
     }
 }

@@ -9,8 +9,6 @@ namespace DeepSoundDesktop.Helpers.Utils
         /// </summary>
         public static string SecondsToTimer(double seconds)
         {
-            if (double.IsNaN(seconds) || double.IsInfinity(seconds) || seconds < 0) seconds = 0;
-
             var time = TimeSpan.FromSeconds(seconds);
             return $"{(int)time.TotalMinutes:00}:{time.Seconds:00}";
         }
