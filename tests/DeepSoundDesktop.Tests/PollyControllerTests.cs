@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using DeepSoundDesktop.Functions;
@@ -9,41 +9,54 @@ namespace DeepSoundDesktop.Tests;
 
 public class PollyControllerTests
 {
-    // RunRetryPolicyFunction starts its actions without awaiting them, so the test waits for the
-    // calls to settle before it counts them.
-    private static async Task<int> CountCalls(int failures, int retryCount)
+    /// <summary>An action that throws on its first calls, then succeeds.</summary>
+    private sealed class FailingAction(int failures)
     {
-        var calls = 0;
-        var actions = new List<Func<Task>>
-        {
-            () =>
-            {
-                if (Interlocked.Increment(ref calls) <= failures)
-                    throw new InvalidOperationException("not yet");
-                return Task.CompletedTask;
-            }
-        };
+        public int Calls;
+        public bool Succeeded;
 
-        PollyController.RunRetryPolicyFunction(actions, retryCount, 0);
+        public Task Run()
+        {
+            if (Interlocked.Increment(ref Calls) <= failures)
+                throw new InvalidOperationException("not yet");
+            Succeeded = true;
+            return Task.CompletedTask;
+        }
+    }
+
+    // RunRetryPolicyFunction starts its actions without awaiting them, so the tests wait for the
+    // calls to settle before they look at them.
+    private static async Task RunUntilSettled(int retryCount, params FailingAction[] actions)
+    {
+        PollyController.RunRetryPolicyFunction(actions.Select(a => (Func<Task>)a.Run).ToList(), retryCount, 0);
 
         var last = -1;
-        while (last != Volatile.Read(ref calls))
+        while (last != actions.Sum(a => Volatile.Read(ref a.Calls)))
         {
-            last = Volatile.Read(ref calls);
+            last = actions.Sum(a => Volatile.Read(ref a.Calls));
             await Task.Delay(200);
         }
-        return last;
     }
 
     [Fact]
-    public async Task Retries_a_failing_action_until_it_succeeds()
+    public async Task Runs_every_action_and_retries_a_failing_one_until_it_succeeds()
     {
-        Assert.Equal(3, await CountCalls(failures: 2, retryCount: 4));
+        var flaky = new FailingAction(failures: 2);
+        var steady = new FailingAction(failures: 0);
+
+        await RunUntilSettled(4, flaky, steady);
+
+        Assert.True(flaky.Succeeded);
+        Assert.True(steady.Succeeded);
     }
 
     [Fact]
     public async Task Gives_up_after_the_retry_count()
     {
-        Assert.Equal(1 + 2, await CountCalls(failures: 100, retryCount: 2));
+        var failing = new FailingAction(failures: 100);
+
+        await RunUntilSettled(2, failing);
+
+        Assert.Equal(1 + 2, failing.Calls);
     }
 }
