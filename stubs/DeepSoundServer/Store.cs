@@ -394,7 +394,7 @@ namespace DeepSoundServer
             if (user == null || track == null || !CanSee(track, user) || Uri.IsWellFormedUriString(track.Audio, UriKind.Absolute)) return null;
             if (fromStart)
             {
-                var last = Plays.Where(p => p.UserId == user.Id).Reverse().MaxBy(p => p.Time);
+                var last = PlaysOf(user).FirstOrDefault();
                 if (last != null && last.TrackId == track.Id && Now - last.Time < 60)
                     Plays.Remove(last);
                 else
@@ -600,9 +600,13 @@ namespace DeepSoundServer
             Favourites.Where(f => f.UserId == user.Id).OrderByDescending(f => f.Time).Select(f => Track(f.TrackId))
                 .Where(t => t != null && CanSee(t, c.Caller));
 
-        /// <summary>Each track once, at its latest play (of plays in the same second, the one recorded last).</summary>
+        /// <summary>The user's plays, latest first (of plays in the same second, the one recorded last).</summary>
+        private IEnumerable<LinkRec> PlaysOf(UserRec user) =>
+            Plays.Where(p => p.UserId == user.Id).Reverse().OrderByDescending(p => p.Time);
+
+        /// <summary>Each track once, at its latest play.</summary>
         private IEnumerable<TrackRec> RecentlyPlayedOf(UserRec user, Call c) =>
-            Plays.Where(p => p.UserId == user.Id).Reverse().OrderByDescending(p => p.Time).Select(p => Track(p.TrackId))
+            PlaysOf(user).Select(p => Track(p.TrackId))
                 .Where(t => t != null && CanSee(t, c.Caller)).DistinctBy(t => t.Id);
 
         private IEnumerable<TrackRec> PlaylistTracks(PlaylistRec p, Call c) =>
