@@ -7,14 +7,17 @@ namespace DeepSoundDesktop.Functions
 {
     public static class PollyController
     {
-        public static void RunRetryPolicyFunction(List<Func<System.Threading.Tasks.Task>> actionList, int retryCount = 4, int everySecond = 4)
+        public static async System.Threading.Tasks.Task RunRetryPolicyFunction(List<Func<System.Threading.Tasks.Task>> actionList, int retryCount = 4, int everySecond = 4)
         {
             AsyncRetryPolicy policy = Polly.Policy.Handle<Exception>().WaitAndRetryAsync(retryCount, i => TimeSpan.FromSeconds(everySecond));
 
+            var tasks = new List<System.Threading.Tasks.Task>();
             foreach (var action in actionList)
             {
-                policy.ExecuteAsync(action);
+                tasks.Add(policy.ExecuteAsync(action));
             }
+
+            await System.Threading.Tasks.Task.WhenAll(tasks);
         }
     }
 }

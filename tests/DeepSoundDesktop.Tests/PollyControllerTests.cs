@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using DeepSoundDesktop.Functions;
@@ -24,38 +24,24 @@ public class PollyControllerTests
         }
     }
 
-    // RunRetryPolicyFunction starts its actions without awaiting them, so the tests wait for the
-    // calls to settle before they look at them.
-    private static async Task RunUntilSettled(int retryCount, params FailingAction[] actions)
-    {
-        PollyController.RunRetryPolicyFunction(actions.Select(a => (Func<Task>)a.Run).ToList(), retryCount, 0);
-
-        var last = -1;
-        while (last != actions.Sum(a => Volatile.Read(ref a.Calls)))
-        {
-            last = actions.Sum(a => Volatile.Read(ref a.Calls));
-            await Task.Delay(200);
-        }
-    }
-
     [Fact]
     public async Task Runs_every_action_and_retries_a_failing_one_until_it_succeeds()
     {
         var flaky = new FailingAction(failures: 2);
         var steady = new FailingAction(failures: 0);
 
-        await RunUntilSettled(4, flaky, steady);
+        await PollyController.RunRetryPolicyFunction(new List<Func<Task>> { flaky.Run, steady.Run }, 4, 0);
 
         Assert.True(flaky.Succeeded);
         Assert.True(steady.Succeeded);
     }
 
     [Fact]
-    public async Task Gives_up_after_the_retry_count()
+    public async Task Gives_up_after_the_retry_count_and_hands_the_last_failure_to_the_caller()
     {
         var failing = new FailingAction(failures: 100);
 
-        await RunUntilSettled(2, failing);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => PollyController.RunRetryPolicyFunction(new List<Func<Task>> { failing.Run }, 2, 0));
 
         Assert.Equal(1 + 2, failing.Calls);
     }

@@ -56,7 +56,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var dataProfile = IMethods.CheckForInternetConnection();
                 if (dataProfile)
                 {
-                    PollyController.RunRetryPolicyFunction(new List<Func<Task>> { LoadProfile_API }, 4, 4);
+                    await PollyController.RunRetryPolicyFunction(new List<Func<Task>> { LoadProfile_API }, 4, 4);
                 }
                 else
                 {

@@ -61,7 +61,7 @@ public partial class UC_Favourites : UserControl
             if (CheckForInternetConnection())
             {
                 //Run Retry Policy >> Get Favorites
-                RunRetryPolicyFunction(new List<Func<Task>> { () => GetFavourites_API(20, 0) });
+                await RunRetryPolicyFunction(new List<Func<Task>> { () => GetFavourites_API(20, 0) });
                 return;
             }
 

@@ -96,7 +96,7 @@ public partial class UC_Genres : UserControl
 
                 // Both tasks are handed to PollyController in this list order.
                 if (IMethods.CheckForInternetConnection())
-                    PollyController.RunRetryPolicyFunction(new List<Func<Task>>
+                    await PollyController.RunRetryPolicyFunction(new List<Func<Task>>
                     {
                         GetGenresCategories_API,
                         () => GetGenresSongs_API(firstGenre.Id)
@@ -114,7 +114,7 @@ public partial class UC_Genres : UserControl
             {
                 //Get Data From Api
                 if (IMethods.CheckForInternetConnection())
-                    PollyController.RunRetryPolicyFunction(new List<Func<Task>>
+                    await PollyController.RunRetryPolicyFunction(new List<Func<Task>>
                     {
                         GetGenresCategories_API
                     });
@@ -518,7 +518,7 @@ public partial class UC_Genres : UserControl
         }
     }
 
-    private void ListGenres_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    private async void ListGenres_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         try
         {
@@ -533,7 +533,7 @@ public partial class UC_Genres : UserControl
 
                 //Get Data From Api
                 if (IMethods.CheckForInternetConnection())
-                    PollyController.RunRetryPolicyFunction(new List<Func<Task>>
+                    await PollyController.RunRetryPolicyFunction(new List<Func<Task>>
                     {
                         GetGenresCategories_API,
                         () => GetGenresSongs_API(_selectedGenreId)

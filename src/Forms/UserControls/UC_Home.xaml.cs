@@ -95,7 +95,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                         GetTrending_API
                     };
 
-                    PollyController.RunRetryPolicyFunction(action);
+                    await PollyController.RunRetryPolicyFunction(action);
                 }
 
             }

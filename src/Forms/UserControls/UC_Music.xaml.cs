@@ -61,7 +61,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 await Task.Run(GetTop_Async);
 
                 if (IMethods.CheckForInternetConnection())
-                    PollyController.RunRetryPolicyFunction(new List<Func<Task>>()
+                    await PollyController.RunRetryPolicyFunction(new List<Func<Task>>()
                     {
                         GetNewMusicList_API,
                         GetTrending_API

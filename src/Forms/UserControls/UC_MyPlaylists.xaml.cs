@@ -158,7 +158,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     //Get My Playlists  from API    
                     var taskCollection = new List<Func<Task>> { GetPlaylists_API };
-                    PollyController.RunRetryPolicyFunction(taskCollection);
+                    await PollyController.RunRetryPolicyFunction(taskCollection);
                 }
                 else
                 {

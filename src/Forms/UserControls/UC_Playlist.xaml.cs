@@ -64,7 +64,7 @@ public partial class UC_Playlist
              
             if (IMethods.CheckForInternetConnection())
             {
-                PollyController.RunRetryPolicyFunction(new List<Func<Task>>
+                await PollyController.RunRetryPolicyFunction(new List<Func<Task>>
                 {
                     () => LoadPlaylistSongs(playlistData!.Id!)
                 }, 4, 4);

@@ -52,7 +52,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                 if (IMethods.CheckForInternetConnection())
                 {
-                    PollyController.RunRetryPolicyFunction(new List<Func<Task>>
+                    await PollyController.RunRetryPolicyFunction(new List<Func<Task>>
                     {
                         () => GetRecentlyPlayed_API(20, 0) 
                     });

@@ -311,7 +311,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                         // without waiting for conversion.
                         if ((ListUtils.SettingsSiteList?.FfmpegSystem ?? "on") == "on")
                         {
-                            PollyController.RunRetryPolicyFunction(new List<Func<Task>>
+                            _ = PollyController.RunRetryPolicyFunction(new List<Func<Task>>
                             {
                                 () => RequestsAsync.Tracks.ConvertTrackAsync(result.AudioId, result.SongLocation)
                             }, 4, 4);
