@@ -54,9 +54,8 @@ namespace DeepSoundDesktop
                     // The ?. lets a missing settings row fall through to the default language.
                     if (!string.IsNullOrEmpty(setting?.LangResources))
                     {
-                        // Any saved value containing "ar" anywhere switches to right-to-left,
-                        // unlike the exact matches used for the default.
-                        if (setting.LangResources.Contains("ar"))
+                        // The same exact matches as for the default switch to right-to-left.
+                        if (setting.LangResources == "ar" || setting.LangResources == "Arabic" || setting.LangResources == "ar-AR")
                             AppSettings.FlowDirectionRightToLeft = true;
 
                         IMethods.ChangeLanguage(setting.LangResources);

@@ -93,10 +93,7 @@ namespace DeepSoundDesktop.Forms
                 {
                     try
                     {
-                        if (btn_Check.IsChecked != null && btn_Check.IsChecked.Value)
-                        {
-                            _checked = true;
-                        }
+                        _checked = btn_Check.IsChecked != null && btn_Check.IsChecked.Value;
 
                         if (IsCanceled)
                             IsCanceled = false;
@@ -107,7 +104,7 @@ namespace DeepSoundDesktop.Forms
 
                         if (NameTextBox.Text == "")
                         {
-                            DialogMessage.Focus();
+                            NameTextBox.Focus();
                             DialogMessage.Text = LocalResource.label_Please_Write_Your_Username;
                             DialogProgressBar.Visibility = Visibility.Collapsed;
                             IconError.Visibility = Visibility.Visible;
@@ -147,7 +144,6 @@ namespace DeepSoundDesktop.Forms
                                         var dbContext = new SqLiteDatabase();
                                         var sqlEntity = new DeepSoundDesktop.SQLite.DataTables.LoginDataTb
                                         {
-                                            Password = _password,
                                             AccessToken = auth.AccessToken,
                                             UserData = JsonConvert.SerializeObject(auth.Data),
                                             UserId = auth.Data.Id.ToString(),
@@ -221,7 +217,7 @@ namespace DeepSoundDesktop.Forms
 
                         if (RegisterUsernameTextBox.Text == "")
                         {
-                            DialogMessage.Focus();
+                            RegisterUsernameTextBox.Focus();
                             DialogMessage.Text = LocalResource.label_Please_Write_Your_Username;
                             DialogProgressBar.Visibility = Visibility.Collapsed;
                             IconError.Visibility = Visibility.Visible;
@@ -230,7 +226,7 @@ namespace DeepSoundDesktop.Forms
 
                         if (RegisterEmailTextBox.Text == "")
                         {
-                            PasswordBox.Focus();
+                            RegisterEmailTextBox.Focus();
                             DialogMessage.Text = LocalResource.label_Please_Write_Your_Email;
                             DialogProgressBar.Visibility = Visibility.Collapsed;
                             IconError.Visibility = Visibility.Visible;
@@ -239,7 +235,7 @@ namespace DeepSoundDesktop.Forms
 
                         if (RegisterPasswordTextBox.Password == "")
                         {
-                            PasswordBox.Focus();
+                            RegisterPasswordTextBox.Focus();
                             DialogMessage.Text = LocalResource.label_Please_Write_Your_Password;
                             DialogProgressBar.Visibility = Visibility.Collapsed;
                             IconError.Visibility = Visibility.Visible;
@@ -248,7 +244,7 @@ namespace DeepSoundDesktop.Forms
 
                         if (RegisterConfirmPasswordTextBox.Password == "")
                         {
-                            PasswordBox.Focus();
+                            RegisterConfirmPasswordTextBox.Focus();
                             DialogMessage.Text = LocalResource.label_Please_Confirm_Password;
                             DialogProgressBar.Visibility = Visibility.Collapsed;
                             IconError.Visibility = Visibility.Visible;
@@ -277,7 +273,6 @@ namespace DeepSoundDesktop.Forms
                                 var dbContext = new SqLiteDatabase();
                                 var sqlEntity = new DeepSoundDesktop.SQLite.DataTables.LoginDataTb
                                 {
-                                    Password = _password,
                                     AccessToken = auth.AccessToken,
                                     UserData = JsonConvert.SerializeObject(auth.Data),
                                     UserId = auth.Data.Id.ToString(),
@@ -336,7 +331,8 @@ namespace DeepSoundDesktop.Forms
 
         private void Btn_Login_OnKeyDown(object sender, KeyEventArgs e)
         {
-            Btn_Login_Async();
+            if (e.Key == Key.Enter)
+                Btn_Login_Async();
         }
 
         private void Btn_SignUp_OnClick(object sender, RoutedEventArgs e)

@@ -129,7 +129,7 @@ namespace DeepSoundDesktop.Functions
                 {
                     ResetPrevious();
                     TrackType = trackType;
-                    TrackList = listTracks;
+                    TrackList = BackupList = listTracks;
                     CurrentTrackIndex = currentTrackIndex;
                     CurrentTrack = TrackList[CurrentTrackIndex];
                     if (CurrentTrack == null) return;
@@ -176,7 +176,7 @@ namespace DeepSoundDesktop.Functions
                 {
                     ResetPrevious();
                     TrackType = playlistId;
-                    TrackList = playlist;
+                    TrackList = BackupList = playlist;
                     CurrentTrackIndex = index;
                     CurrentTrack = TrackList[CurrentTrackIndex];
                     if (CurrentTrack == null) return;
@@ -219,7 +219,7 @@ namespace DeepSoundDesktop.Functions
                 {
                     ResetPrevious();
                     TrackType = albumId;
-                    TrackList = album;
+                    TrackList = BackupList = album;
                     CurrentTrackIndex = index;
                     CurrentTrack = TrackList[CurrentTrackIndex];
                     if (CurrentTrack == null) return;
@@ -400,10 +400,9 @@ namespace DeepSoundDesktop.Functions
                 {
                     try
                     {
-                        using (var resampled = new WaveFormatConversionStream(new WaveFormat(8000, 8, 2),
-                                   new MediaFoundationReader(url)))
+                        using (var reader = new MediaFoundationReader(url))
                         {
-                            WaveFileWriter.CreateWaveFile(IMethods.CacheAudioFolder + soundName, resampled);
+                            WaveFileWriter.CreateWaveFile(IMethods.CacheAudioFolder + soundName, reader);
                         }
                     }
                     catch (Exception e)
