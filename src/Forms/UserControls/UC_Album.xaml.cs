@@ -167,7 +167,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                                     Dispatcher?.Invoke(() =>
                                     {
-                                        SongCount.Text = result.Songs.Count + " " + LocalResource.label_Songs;
+                                        SongCount.Text = _songList.Count + " " + LocalResource.label_Songs;
 
                                         ListSongs.ItemsSource = _songList;
                                         btnPlay.Visibility = Visibility.Visible;
@@ -197,6 +197,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                             IMethods.DisplayReportResultTrack(respond.ToString());
                             break;
                     }
+
+                    Dispatcher?.Invoke(() => { ProgressBar.Visibility = Visibility.Collapsed; });
                 }
                 else
                 {

@@ -129,7 +129,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (check != null)
                         {
                             if (check.Thumbnail != item.Thumbnail)
-                                item.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
+                            {
+                                check.Thumbnail = item.Thumbnail;
+                                check.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
+                            }
                             if (check.Title != item.Title)
                                 check.Title = IMethods.HtmlDecodestring(item.Title);
                             if (check.CountSongs != item.CountSongs)
@@ -231,7 +234,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (check != null)
                         {
                             if (check.Thumbnail != item.Thumbnail)
-                                item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            {
+                                check.Thumbnail = item.Thumbnail;
+                                check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            }
                             if (check.Title != item.Title)
                                 check.Title = item.Title;
                             if (check.CategoryName != item.CategoryName)
@@ -299,7 +305,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (check != null)
                         {
                             if (check.ThumbnailReady != item.ThumbnailReady)
-                                item.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
+                            {
+                                check.ThumbnailReady = item.ThumbnailReady;
+                                check.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
+                            }
                             if (check.Name != item.Name)
                                 check.Name = item.Name;
                         }

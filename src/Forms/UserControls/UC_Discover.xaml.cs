@@ -140,7 +140,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (check != null)
                         {
                             if (check.Thumbnail != item.Thumbnail)
-                                item.BitmapImageSong = IMethods.GetImageFromCache("Songs" , item.Thumbnail);
+                            {
+                                check.Thumbnail = item.Thumbnail;
+                                check.BitmapImageSong = IMethods.GetImageFromCache("Songs" , item.Thumbnail);
+                            }
                             if (check.Title != item.Title)
                                 check.Title = IMethods.HtmlDecodestring(item.Title);
                             if (check.CategoryName != item.CategoryName)
@@ -156,9 +159,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
                 else
                 {
-                    foreach (var item in list.Where(item => !Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)))
+                    foreach (var item in list.Where(item => !Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)).ToList())
                     {
-                        _recommended.Remove(item);
+                        list.Remove(item);
                     }
                     _recommended = new ObservableCollection<SongDataClass>(list); 
                     ListRecommended.ItemsSource = _recommended;
@@ -242,7 +245,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (check != null)
                         {
                             if (check.Thumbnail != item.Thumbnail)
-                                item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            {
+                                check.Thumbnail = item.Thumbnail;
+                                check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            }
                             if (check.Title != item.Title)
                                 check.Title = IMethods.HtmlDecodestring(item.Title);
                             if (check.CategoryName != item.CategoryName)
@@ -258,9 +264,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
                 else
                 {
-                    foreach (var item in list.Where(item => !Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)))
+                    foreach (var item in list.Where(item => !Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)).ToList())
                     {
-                        _recentlyPlayed.Remove(item);
+                        list.Remove(item);
                     }
                     _recentlyPlayed = new ObservableCollection<SongDataClass>(list);
                     ListRecentlyPlayed.ItemsSource = _recentlyPlayed;
@@ -276,7 +282,7 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                if (discover.NewReleases?.NewReleasesClass.Data?.AnythingArray.Count <= 0)
+                if ((discover.NewReleases?.NewReleasesClass.Data?.AnythingArray.Count ?? 0) <= 0)
                     return;
 
                 var list = discover.NewReleases?.NewReleasesClass.Data?.AnythingArray.Select(t =>
@@ -344,7 +350,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (check != null)
                         {
                             if (check.Thumbnail != item.Thumbnail)
-                                item.BitmapImageSong = IMethods.GetImageFromCache("Songs" , item.Thumbnail);
+                            {
+                                check.Thumbnail = item.Thumbnail;
+                                check.BitmapImageSong = IMethods.GetImageFromCache("Songs" , item.Thumbnail);
+                            }
                             if (check.Title != item.Title)
                                 check.Title = IMethods.HtmlDecodestring(item.Title);
                         }
@@ -358,8 +367,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
                 else
                 {
-                    foreach (var item in list.Where(item => !Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))) 
-                        _newReleases.Remove(item);
+                    foreach (var item in list.Where(item => !Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)).ToList()) 
+                        list.Remove(item);
                     
                     _newReleases = new ObservableCollection<SongDataClass>(list);
                     ListNewReleases.ItemsSource = _newReleases;
@@ -409,7 +418,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     LastActive = user.LastActive,
                     NameV = user.NameV,
                     OrAvatar = user.OrAvatar,
-                    OrCover = user.OrAvatar,
+                    OrCover = user.OrCover,
                     ProTime = user.ProTime,
                     Registered = user.Registered,
                     Src = user.Src,

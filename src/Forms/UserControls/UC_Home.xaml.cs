@@ -145,7 +145,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                                 if (check.ThumbnailReady != item.ThumbnailReady)
                                 {
                                     // photo changed
-                                    item.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
+                                    check.ThumbnailReady = item.ThumbnailReady;
+                                    check.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
                                 }
 
                                 if (check.Name != item.Name)
@@ -349,6 +350,15 @@ namespace DeepSoundDesktop.Forms.UserControls
                         IMethods.DisplayReportResultTrack(e);
                     }
                 }
+                else
+                {
+                    NewsProgressBar.Visibility = Visibility.Collapsed;
+                }
+            }
+            else
+            {
+                NewsProgressBar.Visibility = Visibility.Collapsed;
+                throw new Exception();
             }
         }
 
@@ -419,13 +429,14 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                     if (_weeklyTop.Count != 0 && list.Count > 0)
                     {
-                        foreach (var item in list)
+                        foreach (var item in list.ToList())
                         {
                             if (Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                             {
                                 var check = _weeklyTop.FirstOrDefault(x => x.Id == item.Id);
                                 if (check != null)
                                 {
+                                    check.IsFavoriated = item.IsFavoriated;
                                     check.FavoritedColor = item.IsFavoriated == true
                                         ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636"))
                                         : new SolidColorBrush(Colors.Gray);
@@ -433,7 +444,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                                     if (check.Thumbnail != item.Thumbnail)
                                     {
                                         // photo changed
-                                        item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                        check.Thumbnail = item.Thumbnail;
+                                        check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                                     }
 
                                     if (check.Title != item.Title)
@@ -453,17 +465,21 @@ namespace DeepSoundDesktop.Forms.UserControls
                                     _weeklyTop.Insert(0, item);
                                 }
                             }
+                            else
+                            {
+                                list.Remove(item);
+                            }
                         }
 
                         _weeklyTop.RemoveAll(x => list.All(y => y.Id != x.Id));
                     }
                     else
                     {
-                        foreach (var item in list)
+                        foreach (var item in list.ToList())
                         {
                             if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                             {
-                                _weeklyTop.Remove(item)
+                                list.Remove(item)
                                     ; // make sure we not add song without audio location
                             }
                         }

@@ -66,6 +66,13 @@ namespace DeepSoundDesktop.Forms.UserControls
                         GetNewMusicList_API,
                         GetTrending_API
                     });
+                else
+                {
+                    ProgressBarBestNewReleases.Visibility = Visibility.Collapsed;
+                    ProgressBarLatestMusic.Visibility = Visibility.Collapsed;
+                    ProgressBarTopAlbums.Visibility = Visibility.Collapsed;
+                    ProgressBarTopSongs.Visibility = Visibility.Collapsed;
+                }
             }
             catch (Exception e)
             {
@@ -166,7 +173,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (check != null)
                         {
                             if (check.Thumbnail != item.Thumbnail)
-                                item.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
+                            {
+                                check.Thumbnail = item.Thumbnail;
+                                check.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
+                            }
                             if (check.Title != item.Title)
                                 check.Title = IMethods.HtmlDecodestring(item.Title);
                             if (check.CountSongs != item.CountSongs)
@@ -292,27 +302,35 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                 if (_topSongs.Count > 0)
                 {
-                    foreach (var item in list)
+                    foreach (var item in list.ToList())
                         if (Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                         {
                             var check = _topSongs.FirstOrDefault(x => x.Id == item.Id);
                             if (check != null)
                             {
                                 if (check.Thumbnail != item.Thumbnail)
-                                    item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                {
+                                    check.Thumbnail = item.Thumbnail;
+                                    check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                }
                                 if (check.Title != item.Title) check.Title = IMethods.HtmlDecodestring(item.Title);
                                 if (check.CategoryName != item.CategoryName) check.CategoryName = item.CategoryName;
                                 if (check.IsFavoriated != item.IsFavoriated)
+                                {
+                                    check.IsFavoriated = item.IsFavoriated;
                                     check.FavoritedColor = new System.Windows.Media.SolidColorBrush(
                                         item.IsFavoriated == true
                                             ? IMethods.ConvertStringToColor("#e32636")
                                             : System.Windows.Media.Colors.Gray);
+                                }
                             }
                             else
                             {
                                 _topSongs.Insert(0, item);
                             }
                         }
+                        else
+                            list.Remove(item);
 
                     _topSongs.RemoveAll(x => list.All(y => y.Id != x.Id));
                 }
@@ -320,8 +338,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     foreach (var item in list.Where(item =>
                                  Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute).Equals
-                                     (false)))
-                        _topSongs.Remove(item);
+                                     (false)).ToList())
+                        list.Remove(item);
 
                     _topSongs = new ObservableCollection<SongDataClass>(list);
                     ListTopSongs.ItemsSource = _topSongs;
@@ -413,8 +431,8 @@ namespace DeepSoundDesktop.Forms.UserControls
         //Get All Top From Api
         private async Task GetTrending_API()
         {
-            ProgressBarTopAlbums.Visibility = Visibility = Visibility.Visible;
-            ProgressBarTopSongs.Visibility = Visibility = Visibility.Visible;
+            ProgressBarTopAlbums.Visibility = Visibility.Visible;
+            ProgressBarTopSongs.Visibility = Visibility.Visible;
 
             //Sent Request To API
             var (respondCode, respond) = await RequestsAsync.Common.GetTrendingAsync("12");
@@ -442,8 +460,8 @@ namespace DeepSoundDesktop.Forms.UserControls
         //Get New Music List
         private async Task GetNewMusicList_API()
         {
-            ProgressBarBestNewReleases.Visibility = Visibility = Visibility.Visible;
-            ProgressBarLatestMusic.Visibility = Visibility = Visibility.Visible;
+            ProgressBarBestNewReleases.Visibility = Visibility.Visible;
+            ProgressBarLatestMusic.Visibility = Visibility.Visible;
 
             //Sent Request To API
             var (respondCode, respond) = await RequestsAsync.Common.GetNewMusicListAsync();
@@ -544,7 +562,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                             if (check != null)
                             {
                                 if (check.Thumbnail != item.Thumbnail)
-                                    item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                {
+                                    check.Thumbnail = item.Thumbnail;
+                                    check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                }
                                 if (check.Title != item.Title) check.Title = IMethods.HtmlDecodestring(item.Title);
                                 if (check.CategoryName != item.CategoryName) check.CategoryName = item.CategoryName;
                             }
@@ -560,8 +581,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     foreach (var item in list.Where(item =>
                                  Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute).Equals
-                                     (false)))
-                        _bestNewReleases.Remove(item);
+                                     (false)).ToList())
+                        list.Remove(item);
                     _bestNewReleases = new ObservableCollection<SongDataClass>(list);
                     ListBestNewReleases.ItemsSource = _bestNewReleases;
                 }
@@ -649,7 +670,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                             if (check != null)
                             {
                                 if (check.Thumbnail != item.Thumbnail)
-                                    item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                {
+                                    check.Thumbnail = item.Thumbnail;
+                                    check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                }
                                 if (check.Title != item.Title) check.Title = IMethods.HtmlDecodestring(item.Title);
                                 if (check.CategoryName != item.CategoryName) check.CategoryName = item.CategoryName;
                             }
@@ -665,8 +689,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     foreach (var item in list.Where(item =>
                                  Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute).Equals
-                                     (false)))
-                        _latestSongs.Remove(item);
+                                     (false)).ToList())
+                        list.Remove(item);
 
                     _latestSongs = new ObservableCollection<SongDataClass>(list);
                     ListLatestMusic.ItemsSource = _latestSongs;
@@ -849,7 +873,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             Dispatcher.Invoke(() =>
                             {
                                 topSong.FavoritedColor = new System.Windows.Media.SolidColorBrush(
-                                    topSong.IsFavoriated.Value
+                                    topSong.IsFavoriated == true
                                         ? System.Windows.Media.Colors.Gray
                                         : IMethods.ConvertStringToColor("#e32636"));
                             });
@@ -871,7 +895,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                                 Dispatcher.Invoke(() =>
                                 {
                                     latest.FavoritedColor = new System.Windows.Media.SolidColorBrush(
-                                        latest.IsFavoriated.Value
+                                        latest.IsFavoriated == true
                                             ? System.Windows.Media.Colors.Gray
                                             : IMethods.ConvertStringToColor("#e32636"));
                                 });
