@@ -210,11 +210,14 @@ namespace DeepSoundDesktop.Forms.UserControls
                     PathImage = "";
 
                     //image
-                    var image = new BitmapImage();
-                    image.BeginInit();
-                    image.UriSource = new Uri(SongsClass.Thumbnail);
-                    image.EndInit();
-                    ImageSongThumbnail.Source = image;
+                    if (!string.IsNullOrWhiteSpace(SongsClass.Thumbnail))
+                    {
+                        var image = new BitmapImage();
+                        image.BeginInit();
+                        image.UriSource = new Uri(SongsClass.Thumbnail);
+                        image.EndInit();
+                        ImageSongThumbnail.Source = image;
+                    }
 
                     // Shows the thumbnail or the "Add image" text, depending on whether the track
                     // has a thumbnail URL.

@@ -74,6 +74,7 @@ public partial class UC_Favourites : UserControl
         }
         catch (Exception e)
         {
+            ProgressBar.Visibility = Visibility.Hidden;
             DisplayReportResultTrack(e);
         }
     }
@@ -86,6 +87,7 @@ public partial class UC_Favourites : UserControl
             if (favorite.Data.SoundList.Count <= 0)
             {
                 ListFavorites.Style = (Style)FindResource("StyleNoContent");
+                ProgressBar.Visibility = Visibility.Hidden;
                 return;
             }
              
@@ -145,6 +147,7 @@ public partial class UC_Favourites : UserControl
             
             if (_favourites.Count > 0)
             {
+                var insertAt = 0; // new items go to the front in the server's order
                 foreach (var item in songList.Where(item => Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)))
                 {
                     var check = _favourites.FirstOrDefault(x => x.Id == item.Id);
@@ -158,7 +161,7 @@ public partial class UC_Favourites : UserControl
 
                         if (check.Title != item.Title)
                         {
-                            check.Title = HtmlDecodestring(item.Title);
+                            check.Title = item.Title;
                         }
 
                         if (check.CategoryName != item.CategoryName)
@@ -168,7 +171,7 @@ public partial class UC_Favourites : UserControl
                     }
                     else
                     {
-                        _favourites.Insert(0, item);
+                        _favourites.Insert(insertAt++, item);
                     }
                 }
 
@@ -178,9 +181,9 @@ public partial class UC_Favourites : UserControl
             else
             {
                 //Clear All Bad Urls
-                foreach (var item in songList.Where(item => !Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)))
+                foreach (var item in songList.Where(item => !Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)).ToList())
                 {
-                    _favourites.Remove(item);
+                    songList.Remove(item);
                 }
 
                 _favourites = new ObservableCollection<SongDataClass>(songList);
@@ -189,7 +192,7 @@ public partial class UC_Favourites : UserControl
 
             ListFavorites.Items.Refresh();
 
-            lbl_YouCurrentlyHave.Text = Regex.Replace(lbl_YouCurrentlyHave.Text, @"\b0\b", ListFavorites.Items.Count.ToString());
+            lbl_YouCurrentlyHave.Text = Regex.Replace(lbl_YouCurrentlyHave.Text, @"\b\d+\b", ListFavorites.Items.Count.ToString());
             lbl_YouCurrentlyHave.Visibility = Visibility.Visible;
 
             ProgressBar.Visibility = Visibility.Hidden;
@@ -231,8 +234,8 @@ public partial class UC_Favourites : UserControl
                     Id = t.Id,
                     UserId = t.UserId,
                     AudioId = t.AudioId,
-                    Title = HtmlDecodestring(t.Title),
-                    Description = HtmlDecodestring(t.Description),
+                    Title = t.Title,
+                    Description = t.Description,
                     Tags = t.Tags,
                     Thumbnail = t.Thumbnail,
                     Availability = t.Availability,

@@ -59,10 +59,10 @@ public partial class UC_Genres : UserControl
     /// </summary>
     public int _selectedGenreId;
     /// <summary>
-    /// Maps a genre Id to the index of the track last played in that genre; the last pair is read
-    /// to reset the previous track's icon.
+    /// Maps a genre Id to the track last played in that genre; the last pair is read to reset the
+    /// previous track's icon.
     /// </summary>
-    internal static readonly Dictionary<int, int> _previosPlayed = new();
+    internal static readonly Dictionary<int, SongDataClass> _previosPlayed = new();
 
     public UC_Genres(MainWindow main)
     {
@@ -170,6 +170,7 @@ public partial class UC_Genres : UserControl
             {
                 // Example: _genres holds Ids 1, 2, 3 and the server returns 2, 3, 4; 2 and 3 are
                 // updated, 4 is inserted at index 0 and 1 is removed below, giving 4, 2, 3.
+                var insertAt = 0; // new items go to the front in the server's order
                 foreach (var item in list)
                 {
                     var check = _genres.FirstOrDefault(x => x.Id == item.Id);
@@ -180,11 +181,11 @@ public partial class UC_Genres : UserControl
                             check.BitmapImageGenre = IMethods.GetImageFromCache("Genres", item.BackgroundThumb);
 
                         if (check.CateogryName != item.CateogryName)
-                            check.CateogryName = IMethods.HtmlDecodestring(item.CateogryName);
+                            check.CateogryName = item.CateogryName;
                     }
                     else
                     {
-                        _genres.Insert(0, item);
+                        _genres.Insert(insertAt++, item);
                     }
                 }
 
@@ -209,7 +210,7 @@ public partial class UC_Genres : UserControl
                     var listGenresTb = list.Select(genre => new GenresCategoriesTb
                     {
                         Id = genre.Id,
-                        CateogryName = IMethods.HtmlDecodestring(genre.CateogryName),
+                        CateogryName = genre.CateogryName,
                         Time = genre.Time,
                         Color = genre.Color,
                         BackgroundThumb = genre.BackgroundThumb,
@@ -333,11 +334,11 @@ public partial class UC_Genres : UserControl
             else if (tracks.Tracks?.Data.SoundList?.Count > 0)
                 listSourceCombiner = new List<SoundDataObject>(tracks.Tracks.Data.SoundList.Values);
 
-            // An empty result sets the no-content style and returns before the progress bar is
-            // collapsed.
+            // An empty result sets the no-content style, collapses the progress bar and returns.
             if (listSourceCombiner.Count <= 0)
             {
                 ListGenreSongs.Style = (Style)FindResource("StyleNoContent");
+                ProgressBar.Visibility = Visibility.Collapsed;
                 return;
             }
 
@@ -433,6 +434,7 @@ public partial class UC_Genres : UserControl
                 // Tracks whose AudioLocation is not a well-formed URI are neither updated nor
                 // inserted here, but the removal below compares against the whole list, so a
                 // cached track with such an Id stays.
+                var insertAt = 0; // new items go to the front in the server's order
                 foreach (var item in list)
                     if (Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                     {
@@ -443,14 +445,14 @@ public partial class UC_Genres : UserControl
                                 check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
 
                             if (check.Title != item.Title)
-                                check.Title = IMethods.HtmlDecodestring(item.Title);
+                                check.Title = item.Title;
 
                             if (check.CategoryName != item.CategoryName)
                                 check.CategoryName = item.CategoryName;
                         }
                         else
                         {
-                            _genresMusicList[id].Insert(0, item);
+                            _genresMusicList[id].Insert(insertAt++, item);
                         }
                     }
 
@@ -491,6 +493,7 @@ public partial class UC_Genres : UserControl
                     Dispatcher.Invoke(() =>
                     {
                         ListGenreSongs.ItemsSource = _genresMusicList[id];
+                        _selectedGenreId = id;
                         ProgressBar.Visibility = Visibility.Collapsed;
                     });
                 else
@@ -579,19 +582,19 @@ public partial class UC_Genres : UserControl
                         //switch previous icon to play
                         if (!_previosPlayed.Keys.LastOrDefault().Equals(0))
                         {
-                            // The previously played track is found by its genre Id and index and
-                            // its icon flipped.
-                            var item = _genresMusicList[_previosPlayed.LastOrDefault().Key][_previosPlayed.LastOrDefault().Value];
+                            // The previously played track is kept itself, so a refreshed list
+                            // cannot shift it; its icon is flipped.
+                            var item = _previosPlayed.LastOrDefault().Value;
                             item.isPlaying = item.isPlaying.Equals(PackIconKind.Play)
                                 ? PackIconKind.StopCircle
                                 : PackIconKind.Play;
                         }
 
-                        // Records this genre's played index for the next click.
+                        // Records this genre's played track for the next click.
                         if (_previosPlayed.ContainsKey(_selectedGenreId))
-                            _previosPlayed[_selectedGenreId] = index;
+                            _previosPlayed[_selectedGenreId] = selectedTracks;
                         else
-                            _previosPlayed.Add(_selectedGenreId, index);
+                            _previosPlayed.Add(_selectedGenreId, selectedTracks);
 
 
                         //switch the icon to pause/stop

@@ -95,48 +95,60 @@ namespace DeepSoundDesktop.Forms.UserControls
                                         ThumbnailReady = playlist.ThumbnailReady,
                                         Publisher = playlist.Publisher,
                                         SongCounter = playlist.Songs + " " + LocalResource.label_Songs,
+                                        PrivacyIcon = playlist.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen,
                                         BitmapImage = IMethods.GetImageFromCache("Playlists", playlist.ThumbnailReady)
                                     }).ToList();
 
-                                    if (_myPlaylists.Count != 0)
+                                    IMethods.RunOnUiThread(() =>
                                     {
-                                        foreach (var item in list)
+                                        if (_myPlaylists.Count != 0)
                                         {
-                                            var updater = _myPlaylists.FirstOrDefault(x => x.Id == item.Id);
-                                            if (updater != null)
+                                            var insertAt = 0; // new items go to the front in the server's order
+                                            foreach (var item in list)
                                             {
-                                                // check if Thumbnail file changed >> Update
-                                                if (updater.Thumbnail != item.Thumbnail)
-                                                    item.BitmapImage = IMethods.GetImageFromCache("Playlists", item.Thumbnail);
+                                                var updater = _myPlaylists.FirstOrDefault(x => x.Id == item.Id);
+                                                if (updater != null)
+                                                {
+                                                    // check if Thumbnail file changed >> Update
+                                                    if (updater.Thumbnail != item.Thumbnail)
+                                                    {
+                                                        updater.Thumbnail = item.Thumbnail;
+                                                        updater.BitmapImage = IMethods.GetImageFromCache("Playlists", item.Thumbnail);
+                                                    }
 
-                                                if (updater.Name != item.Name) updater.Name = IMethods.HtmlDecodestring(item.Name);
-                                                if (updater.PrivacyText != item.PrivacyText) updater.PrivacyText = item.PrivacyText;
-                                                updater.PrivacyIcon = updater.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
+                                                    if (updater.Name != item.Name) updater.Name = item.Name;
+                                                    if (updater.PrivacyText != item.PrivacyText) updater.PrivacyText = item.PrivacyText;
+                                                    if (updater.Privacy != item.Privacy) updater.Privacy = item.Privacy;
+                                                    updater.PrivacyIcon = updater.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
+                                                }
+                                                else
+                                                {
+                                                    _myPlaylists.Insert(insertAt++, item);
+                                                }
                                             }
-                                            else
-                                            {
-                                                _myPlaylists.Insert(0, item);
-                                            }
+
+                                            _myPlaylists.RemoveAll(x => list.All(y => y.Id != x.Id));
+                                        }
+                                        else
+                                        {
+                                            // Filled in place: the page may already show this collection.
+                                            list.ForEach(_myPlaylists.Add);
                                         }
 
-                                        _myPlaylists.RemoveAll(x => list.All(y => y.Id != x.Id));
-                                    }
-                                    else
-                                    {
-                                        _myPlaylists = new ObservableCollection<PlaylistDataClass>(list);
-                                    }
-
-                                    if (_myPlaylists.Count > 0)
-                                    {
-                                        MainContext.btnAddToPlaylist.Visibility = Visibility.Visible;
-                                    }
+                                        // The page, and so MainContext, may not exist yet.
+                                        var main = MainContext ?? Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+                                        if (_myPlaylists.Count > 0 && main != null)
+                                        {
+                                            main.btnAddToPlaylist.Visibility = Visibility.Visible;
+                                        }
+                                    });
                                 }
 
                                 break;
                             }
 
                     }
-                });
+                }).ContinueWith(t => IMethods.DisplayReportResultTrack(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
@@ -171,6 +183,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
             catch (Exception e)
             {
+                ProgressBar.Visibility = Visibility.Hidden;
                 IMethods.DisplayReportResultTrack(e);
             }
         }
@@ -201,6 +214,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     ThumbnailReady = playlist.ThumbnailReady,
                     Publisher = playlist.Publisher,
                     SongCounter = playlist.Songs + " " + LocalResource.label_Songs,
+                    PrivacyIcon = playlist.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen,
                     BitmapImage = IMethods.GetImageFromCache("Playlists", playlist.ThumbnailReady)
                 }).ToList();
 
@@ -214,6 +228,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                 if (_myPlaylists.Count != 0)
                 {
+                    var insertAt = 0; // new items go to the front in the server's order
                     foreach (var item in list)
                     {
                         var updater = _myPlaylists.FirstOrDefault(x => x.Id == item.Id);
@@ -221,15 +236,19 @@ namespace DeepSoundDesktop.Forms.UserControls
                         {
                             // check if Thumbnail file changed >> Update
                             if (updater.Thumbnail != item.Thumbnail)
-                                item.BitmapImage = IMethods.GetImageFromCache("Playlists", item.Thumbnail);
+                            {
+                                updater.Thumbnail = item.Thumbnail;
+                                updater.BitmapImage = IMethods.GetImageFromCache("Playlists", item.Thumbnail);
+                            }
 
-                            if (updater.Name != item.Name) updater.Name = IMethods.HtmlDecodestring(item.Name);
+                            if (updater.Name != item.Name) updater.Name = item.Name;
                             if (updater.PrivacyText != item.PrivacyText) updater.PrivacyText = item.PrivacyText;
+                            if (updater.Privacy != item.Privacy) updater.Privacy = item.Privacy;
                             updater.PrivacyIcon = updater.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
                         }
                         else
                         {
-                            _myPlaylists.Insert(0, item);
+                            _myPlaylists.Insert(insertAt++, item);
                         }
                     }
 
@@ -242,7 +261,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
 
                 ListMyPlaylist.Items.Refresh();
-                lbl_YouCurrentlyHave.Text = Regex.Replace(lbl_YouCurrentlyHave.Text, "\\b0\\b", ListMyPlaylist.Items.Count.ToString());
+                lbl_YouCurrentlyHave.Text = Regex.Replace(lbl_YouCurrentlyHave.Text, "\\b\\d+\\b", ListMyPlaylist.Items.Count.ToString());
 
                 lbl_YouCurrentlyHave.Visibility = Visibility.Visible;
                 ProgressBar.Visibility = Visibility.Hidden;
@@ -258,7 +277,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             Thumbnail = pl.Thumbnail,
                             Id = pl.Id,
                             ThumbnailReady = pl.ThumbnailReady,
-                            Name = IMethods.HtmlDecodestring(pl.Name),
+                            Name = pl.Name,
                             Songs = pl.Songs,
                             Time = pl.Time,
                             UserId = pl.UserId,

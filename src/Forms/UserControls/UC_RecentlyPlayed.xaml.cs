@@ -70,6 +70,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
             catch (Exception e)
             {
+                ProgressBar.Visibility = Visibility.Hidden;
                 IMethods.DisplayReportResultTrack(e);
             }
         }
@@ -82,6 +83,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     ListRecentlyPlayed.Style = (Style)FindResource("StyleNoContent");
                     MainContext.btnAddToPlaylist.Visibility = Visibility.Hidden;
+                    ProgressBar.Visibility = Visibility.Hidden;
                     return;
                 }
 
@@ -142,6 +144,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 // update recently Played
                 if (_recentlyPlayed.Count > 0)
                 {
+                    var insertAt = 0; // the server's songs go to the front in its order (latest first)
                     foreach (var item in list)
                     {
                         if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)) continue;
@@ -149,15 +152,18 @@ namespace DeepSoundDesktop.Forms.UserControls
                         var check = _recentlyPlayed.FirstOrDefault(x => x.Id == item.Id);
                         if (check != null)
                         {
+                            _recentlyPlayed.Move(_recentlyPlayed.IndexOf(check), insertAt++);
+
                             if (check.Thumbnail != item.Thumbnail)
                             {
-                                item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                check.Thumbnail = item.Thumbnail;
+                                check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                             }
 
                             // update for check title >> 
                             if (check.Title != item.Title)
                             {
-                                check.Title = IMethods.HtmlDecodestring(item.Title);
+                                check.Title = item.Title;
                             }
 
                             if (check.CategoryName != item.CategoryName)
@@ -168,7 +174,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                         }
                         else
                         {
-                            _recentlyPlayed.Insert(0, item);
+                            _recentlyPlayed.Insert(insertAt++, item);
                         }
                     }
 
@@ -176,11 +182,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
                 else
                 {
-                    foreach (var item in list)
+                    foreach (var item in list.ToList())
                     {
                         if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                         {
-                            _recentlyPlayed.Remove(item);
+                            list.Remove(item);
                         }
                     }
                     _recentlyPlayed = new ObservableCollection<SongDataClass>(list);
@@ -225,8 +231,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                         Id = t.Id,
                         UserId = t.UserId,
                         AudioId = t.AudioId,
-                        Title = IMethods.HtmlDecodestring(t.Title),
-                        Description = IMethods.HtmlDecodestring(t.Description),
+                        Title = t.Title,
+                        Description = t.Description,
                         Tags = t.Tags,
                         Thumbnail = t.Thumbnail,
                         Availability = t.Availability,

@@ -55,12 +55,13 @@ public partial class UC_Search : UserControl
                 if (item !=null)
                 {
                     var index = _searchedSongs.IndexOf(item);
+                    var songs = _searchedSongs; // a new search may replace the field before the continuation runs
                     Task.Run(() =>
                     {
                         MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(item));
                     }).ContinueWith(i =>
                     {
-                        MainContext.AudioPlayer.InitializeTracks(new ObservableCollection<SongDataClass>( _searchedSongs.ToList().GetRange(index,_searchedSongs.Count - index)), nameof(_searchedSongs), 0);
+                        MainContext.AudioPlayer.InitializeTracks(new ObservableCollection<SongDataClass>( songs.ToList().GetRange(index,songs.Count - index)), nameof(_searchedSongs), 0);
                     });
                 }
             }
@@ -181,6 +182,12 @@ public partial class UC_Search : UserControl
                         _searchedSongs = hashSet;
                         ListSearchedSongs.ItemsSource = _searchedSongs;
                     }
+                    else
+                    {
+                        // No songs for this key: the last search's must not stay shown.
+                        _searchedSongs = new ObservableCollection<SongDataClass>();
+                        ListSearchedSongs.ItemsSource = _searchedSongs;
+                    }
 
                     //Albums
                     if (data.Data.Albums.Count > 0)
@@ -213,6 +220,11 @@ public partial class UC_Search : UserControl
 
                         var hashSet = new ObservableCollection<AlbumDataClass>(sortedList);
                         _searchedAlbums = hashSet;
+                        ListSearchedAlbums.ItemsSource = _searchedAlbums;
+                    }
+                    else
+                    {
+                        _searchedAlbums = new ObservableCollection<AlbumDataClass>();
                         ListSearchedAlbums.ItemsSource = _searchedAlbums;
                     }
 
@@ -250,7 +262,7 @@ public partial class UC_Search : UserControl
                             LastActive = user.LastActive,
                             NameV = user.NameV,
                             OrAvatar = user.OrAvatar,
-                            OrCover = user.OrAvatar,
+                            OrCover = user.OrCover,
                             ProTime = user.ProTime,
                             Registered = user.Registered,
                             Src = user.Src,
@@ -269,6 +281,11 @@ public partial class UC_Search : UserControl
 
                         var hashSet = new ObservableCollection<UserDataClass>(sortedList);
                         _searchedArtists = hashSet;
+                        ListSearchedArtists.ItemsSource = _searchedArtists;
+                    }
+                    else
+                    {
+                        _searchedArtists = new ObservableCollection<UserDataClass>();
                         ListSearchedArtists.ItemsSource = _searchedArtists;
                     }
                 }

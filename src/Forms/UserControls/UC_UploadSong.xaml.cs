@@ -317,10 +317,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                             }, 4, 4);
                         }
 
-                        // Both branches use result.SongLocation. For example, if AudioLocation
-                        // lacks WebsiteUrl and SongLocation is "a.mp3", the result is WebsiteUrl +
-                        // "/a.mp3"; otherwise it is "a.mp3" as returned.
-                        result.TrackData.AudioLocation = (!result.TrackData.AudioLocation.Contains(InitializeDeepSound.WebsiteUrl) ? InitializeDeepSound.WebsiteUrl + "/" + result.SongLocation : result.SongLocation);
+                        // For example, if AudioLocation lacks WebsiteUrl and SongLocation is
+                        // "a.mp3", the result is WebsiteUrl + "/a.mp3"; otherwise AudioLocation is
+                        // kept as returned.
+                        result.TrackData.AudioLocation = (!result.TrackData.AudioLocation.Contains(InitializeDeepSound.WebsiteUrl) ? InitializeDeepSound.WebsiteUrl + "/" + result.SongLocation : result.TrackData.AudioLocation);
 
                         // Reached only on a 200 status with a SubmitTrackObject. Any other status
                         // keeps the screen open with the entered data.
