@@ -88,8 +88,8 @@ namespace DeepSoundDesktop.Forms
                 ShowPage(_ucHome);
 
                 // UC_MyPlaylists fetches the user's playlists in its static constructor on a worker
-                // thread and then replaces the collection its page binds; run it now, so that fetch
-                // is over before the page is first opened and binds the collection.
+                // thread and fills the collection its page binds on the UI thread; run it now, so
+                // the add-to-playlist button has the playlists before the page is first opened.
                 RuntimeHelpers.RunClassConstructor(typeof(UC_MyPlaylists).TypeHandle);
 
                 TxtUsername.Text = UserDetails.Username;

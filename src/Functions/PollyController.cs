@@ -14,7 +14,7 @@ namespace DeepSoundDesktop.Functions
             var tasks = new List<System.Threading.Tasks.Task>();
             foreach (var action in actionList)
             {
-                tasks.Add(policy.ExecuteAsync(action));
+                tasks.Add(policy.ExecuteAsync(_ => action(), System.Threading.CancellationToken.None, true));
             }
 
             await System.Threading.Tasks.Task.WhenAll(tasks);

@@ -14,9 +14,11 @@ public class PollyControllerTests
     {
         public int Calls;
         public bool Succeeded;
+        public readonly List<SynchronizationContext> Contexts = new();
 
         public Task Run()
         {
+            lock (Contexts) Contexts.Add(SynchronizationContext.Current);
             if (Interlocked.Increment(ref Calls) <= failures)
                 throw new InvalidOperationException("not yet");
             Succeeded = true;
@@ -24,16 +26,37 @@ public class PollyControllerTests
         }
     }
 
+    /// <summary>Stands for a screen's UI thread: work posted to it runs with it as the current context.</summary>
+    private sealed class CallerContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state) =>
+            base.Post(_ => { SetSynchronizationContext(this); d(state); }, null);
+    }
+
     [Fact]
-    public async Task Runs_every_action_and_retries_a_failing_one_until_it_succeeds()
+    public async Task Runs_every_action_and_retries_a_failing_one_in_the_callers_context_until_it_succeeds()
     {
         var flaky = new FailingAction(failures: 2);
         var steady = new FailingAction(failures: 0);
+        var caller = new CallerContext();
 
-        await PollyController.RunRetryPolicyFunction(new List<Func<Task>> { flaky.Run, steady.Run }, 4, 0);
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(caller);
+        Task run;
+        try
+        {
+            run = PollyController.RunRetryPolicyFunction(new List<Func<Task>> { flaky.Run, steady.Run }, 4, 1);
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
+        await run;
 
         Assert.True(flaky.Succeeded);
         Assert.True(steady.Succeeded);
+        Assert.Equal(3, flaky.Calls);
+        Assert.All(flaky.Contexts, context => Assert.Same(caller, context));
     }
 
     [Fact]
