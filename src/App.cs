@@ -52,18 +52,9 @@ namespace DeepSoundDesktop
                 {
                     var setting = sqLiteDatabase.GetSettingsApp();
                     // The ?. lets a missing settings row fall through to the default language.
-                    if (!string.IsNullOrEmpty(setting?.LangResources))
+                    string langStyle = !string.IsNullOrEmpty(setting?.LangResources) ? setting.LangResources : AppSettings.LangResources;
+                    if (!string.IsNullOrWhiteSpace(langStyle))
                     {
-                        // The same exact matches as for the default switch to right-to-left.
-                        if (setting.LangResources == "ar" || setting.LangResources == "Arabic" || setting.LangResources == "ar-AR")
-                            AppSettings.FlowDirectionRightToLeft = true;
-
-                        IMethods.ChangeLanguage(setting.LangResources);
-                    }
-                    else if (!string.IsNullOrEmpty(AppSettings.LangResources) || !string.IsNullOrWhiteSpace(AppSettings.LangResources))
-                    {
-                        string langStyle = AppSettings.LangResources;
-
                         if (langStyle == "ar" || langStyle == "Arabic" || langStyle == "ar-AR")
                             AppSettings.FlowDirectionRightToLeft = true;
 
