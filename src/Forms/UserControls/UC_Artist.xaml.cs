@@ -53,8 +53,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             {
                 await Task.Run(SetUp);
 
-                var dataProfile = IMethods.CheckForInternetConnection();
-                if (dataProfile)
+                if (IMethods.CheckForInternetConnection())
                 {
                     await PollyController.RunRetryPolicyFunction(new List<Func<Task>> { LoadProfile_API }, 4, 4);
                 }
@@ -87,11 +86,11 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
         }
 
-        private void LoadAlbumsList(ProfileObject ProfileObject)
+        private void LoadAlbumsList(ProfileObject profile)
         {
             try
             {
-                if (ProfileObject.Data.Albums?.FirstOrDefault()?.Count <= 0)
+                if (profile.Data.Albums?.FirstOrDefault()?.Count <= 0)
                 {
                     AlbumsArrows.Visibility = Visibility.Collapsed;
                     lblAlbums.Visibility = Visibility.Collapsed;
@@ -99,7 +98,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     return;
                 }
 
-                List<AlbumDataClass> list = ProfileObject.Data.Albums?.FirstOrDefault()?.Select(t => new AlbumDataClass()
+                List<AlbumDataClass> list = profile.Data.Albums?.FirstOrDefault()?.Select(t => new AlbumDataClass()
                 {
                     Id = t.Id,
                     Thumbnail = t.Thumbnail,
@@ -166,17 +165,17 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
         }
 
-        private void LoadLatestSongsList(ProfileObject trending)
+        private void LoadLatestSongsList(ProfileObject profile)
         {
             try
             {
-                if (trending.Data.Latestsongs?.FirstOrDefault()?.Count <= 0)
+                if (profile.Data.Latestsongs?.FirstOrDefault()?.Count <= 0)
                 {
                     LatestSongsPanel.Visibility = Visibility.Hidden;
                     return;
                 }
 
-                List<SongDataClass> list = trending.Data.Latestsongs?.FirstOrDefault()?.Select(t => new SongDataClass()
+                List<SongDataClass> list = profile.Data.Latestsongs?.FirstOrDefault()?.Select(t => new SongDataClass()
                 {
                     Id = t.Id,
                     Thumbnail = t.Thumbnail,
@@ -270,17 +269,17 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
         }
 
-        private void LoadPlaylists(ProfileObject trending)
+        private void LoadPlaylists(ProfileObject profile)
         {
             try
             {
-                if (trending.Data.Playlists?.FirstOrDefault()?.Count <= 0)
+                if (profile.Data.Playlists?.FirstOrDefault()?.Count <= 0)
                 {
                     PlaylistPanel.Visibility = Visibility.Hidden;
                     return;
                 }
 
-                List<PlaylistDataClass> list = trending.Data.Playlists?.FirstOrDefault()?.Select(playlist => new PlaylistDataClass()
+                List<PlaylistDataClass> list = profile.Data.Playlists?.FirstOrDefault()?.Select(playlist => new PlaylistDataClass()
                 {
                     Thumbnail = playlist.Thumbnail,
                     Id = playlist.Id,
@@ -433,8 +432,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         Playlist.IsSelected = true;
 
-                        var dataPlayIcon = button.Content as PackIcon;
-                        if (dataPlayIcon == null) return;
+                        if (button.Content is not PackIcon) return;
 
 
                         var CurrentDataPlaylist = Playlist.DataContext as PlaylistDataClass;
@@ -442,8 +440,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                         {
                             var json = JsonConvert.SerializeObject(CurrentDataPlaylist);
 
-                            UC_Playlist wowo = new UC_Playlist(MainContext, json);
-                            MainContext.UC_Append(wowo);
+                            UC_Playlist ucPlaylist = new UC_Playlist(MainContext, json);
+                            MainContext.UC_Append(ucPlaylist);
                         }
                     }
 
@@ -452,18 +450,16 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         LatestMusicSongs.IsSelected = true;
 
-                        var dataPlayIcon = button.Content as PackIcon;
-                        if (dataPlayIcon == null) return;
+                        if (button.Content is not PackIcon) return;
 
-                        var datass = LatestMusicSongs.DataContext;
-                        if (datass is SongDataClass CurrentDataQue)
+                        if (LatestMusicSongs.DataContext is SongDataClass latestSong)
                         {
                             Task.Run(() =>
                             {
-                                MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(CurrentDataQue));
+                                MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(latestSong));
                             }).ContinueWith((i) =>
                             {
-                                MainContext.AudioPlayer.InitializeTracks(_latestSongs, "_latestSongs?UserId=" + _userData.Id, _latestSongs.IndexOf(CurrentDataQue), true);
+                                MainContext.AudioPlayer.InitializeTracks(_latestSongs, "_latestSongs?UserId=" + _userData.Id, _latestSongs.IndexOf(latestSong), true);
                             });
                         }
                     }
@@ -472,8 +468,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         albums.IsSelected = true;
 
-                        var dataPlayIcon = button.Content as PackIcon;
-                        if (dataPlayIcon == null) return;
+                        if (button.Content is not PackIcon) return;
 
                         if (albums.DataContext is AlbumDataClass Album)
                         {

@@ -110,10 +110,10 @@ namespace DeepSoundDesktop.Forms.UserControls
             var (apiStatus, respond) = await RequestsAsync.Playlist.GetPublicPlaylistAsync("15", "0");
             if (apiStatus == 200)
             {
-                var respond2 = respond as PlaylistObject;
-                if (respond2?.Playlist?.Count > 0)
+                var result = respond as PlaylistObject;
+                if (result?.Playlist?.Count > 0)
                 {
-                    var list = respond2.Playlist.Select(playlist => new PlaylistDataClass
+                    var list = result.Playlist.Select(playlist => new PlaylistDataClass
                     {
                         Thumbnail = playlist.Thumbnail,
                         Id = playlist.Id,
@@ -316,9 +316,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                         list.ForEach(a => urls.Add(a.SThumbnail));
                         IMethods.SaveToLocal("Songs", urls);
 
-                        var urls2 = new List<string>();
-                        list.ForEach(a => urls2.Add(a.UserData.Avatar));
-                        IMethods.SaveToLocal("Users", urls2);
+                        var avatarUrls = new List<string>();
+                        list.ForEach(a => avatarUrls.Add(a.UserData.Avatar));
+                        IMethods.SaveToLocal("Users", avatarUrls);
                     }
 
                     NewsProgressBar.Visibility = Visibility.Collapsed;
@@ -690,12 +690,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                     if (ListWeeklyTop.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem itemTrending)
                 {
                     itemTrending.IsSelected = true;
-                    var d = itemTrending.DataContext;
-                    if (d is DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass p)
+                    if (itemTrending.DataContext is DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass song)
                     {
-                        Task.Run(() => { MainContext.DisplaySongOnUi(DeepSoundDesktop.Helpers.ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(p)); }).ContinueWith(_=>
+                        Task.Run(() => { MainContext.DisplaySongOnUi(DeepSoundDesktop.Helpers.ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(song)); }).ContinueWith(_=>
                         { 
-                            MainContext.AudioPlayer.InitializeTracks(_weeklyTop, "_weeklyTop",_weeklyTop.IndexOf(p));
+                            MainContext.AudioPlayer.InitializeTracks(_weeklyTop, "_weeklyTop",_weeklyTop.IndexOf(song));
                         });
                     }
                 }
@@ -714,8 +713,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var data = button.DataContext;
                 if (ListWeeklyTop.ItemContainerGenerator.ContainerFromItem(data) is not ListBoxItem item) return;
 
-                var d = item.DataContext;
-                if (d is not DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass song) return;
+                if (item.DataContext is not DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass song) return;
 
                 var request = new ApiHelper(MainContext, Dispatcher);
                 Dispatcher.Invoke(() =>
@@ -737,12 +735,11 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                if (sender is not Image button) return;
-                var data = button.DataContext;
+                if (sender is not Image image) return;
+                var data = image.DataContext;
                 if (ListNewsFeed.ItemContainerGenerator.ContainerFromItem(data) is not ListBoxItem itemNews) return;
 
-                var d = itemNews.DataContext;
-                if (d is not NewsFeed newsFeed) return;
+                if (itemNews.DataContext is not NewsFeed newsFeed) return;
 
                 var json = JsonConvert.SerializeObject(newsFeed.UserData);
                 var uc = new UC_Artist(MainContext, json);

@@ -33,8 +33,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             try
             {
-                string readyRet2 = rm.GetString("lblPleaseWait");
-                ControlHelper.SetEnabled(btn_Import, false, readyRet2);
+                ControlHelper.SetEnabled(btn_Import, false, rm.GetString("lblPleaseWait"));
 
                 if (string.IsNullOrWhiteSpace(MusicUrlTextBox.Text))
                 {
@@ -75,8 +74,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
             finally
             {
-                string readyRet = rm.GetString("lblImport");
-                ControlHelper.SetEnabled(btn_Import, true, readyRet);
+                ControlHelper.SetEnabled(btn_Import, true, rm.GetString("lblImport"));
             }
         }
 

@@ -50,9 +50,7 @@ public partial class UC_Search : UserControl
             {
                 listBoxItem.IsSelected = true;
 
-                var data = listBoxItem.DataContext;
-                var item = data as SongDataClass;
-                if (item !=null)
+                if (listBoxItem.DataContext is SongDataClass item)
                 {
                     var index = _searchedSongs.IndexOf(item);
                     var songs = _searchedSongs; // a new search may replace the field before the continuation runs
@@ -66,21 +64,19 @@ public partial class UC_Search : UserControl
                 }
             }
 
-            var listBoxItem2 = ListSearchedAlbums.ItemContainerGenerator.ContainerFromItem(view) as ListBoxItem;
-            if (listBoxItem2 != null)
+            var albumListBoxItem = ListSearchedAlbums.ItemContainerGenerator.ContainerFromItem(view) as ListBoxItem;
+            if (albumListBoxItem != null)
             {
-                listBoxItem2.IsSelected = true;
+                albumListBoxItem.IsSelected = true;
 
                 if (button.Content is not MaterialDesignThemes.Wpf.PackIcon)
                     return;
 
-                var data = listBoxItem2.DataContext;
-                var item = data as AlbumDataClass;
-                if (item != null)
+                if (albumListBoxItem.DataContext is AlbumDataClass item)
                 {
                     var get = JsonConvert.SerializeObject(item);
-                    var uc2 = new UC_Album(MainContext, get);
-                    MainContext.UC_Append(uc2);
+                    var ucAlbum = new UC_Album(MainContext, get);
+                    MainContext.UC_Append(ucAlbum);
 
                 }
             }
@@ -98,10 +94,9 @@ public partial class UC_Search : UserControl
             MainContext.SearchProgressBar.Visibility = System.Windows.Visibility.Visible;
         });
 
-        var respond = await DeepSoundClient.Requests.RequestsAsync.Common.SearchAsync(key, "1,2,3,4,5",
+        var (apiStatus, result) = await DeepSoundClient.Requests.RequestsAsync.Common.SearchAsync(key, "1,2,3,4,5",
             "1,2,3,4,5,6", "50", "0", "50", "0", "0", "0",
             "0", "songs,albums,artist,playlist,events,products");
-        var (apiStatus, result) = respond;
         switch (apiStatus)
         {
             case 200:
@@ -178,8 +173,7 @@ public partial class UC_Search : UserControl
 
                         sortedList.RemoveAll(song => !Uri.IsWellFormedUriString(song.AudioLocation, UriKind.RelativeOrAbsolute));
 
-                        var hashSet = new ObservableCollection<SongDataClass>(sortedList);
-                        _searchedSongs = hashSet;
+                        _searchedSongs = new ObservableCollection<SongDataClass>(sortedList);
                         ListSearchedSongs.ItemsSource = _searchedSongs;
                     }
                     else
@@ -218,8 +212,7 @@ public partial class UC_Search : UserControl
 
                         IMethods.SaveToLocal("Albums", urls);
 
-                        var hashSet = new ObservableCollection<AlbumDataClass>(sortedList);
-                        _searchedAlbums = hashSet;
+                        _searchedAlbums = new ObservableCollection<AlbumDataClass>(sortedList);
                         ListSearchedAlbums.ItemsSource = _searchedAlbums;
                     }
                     else
@@ -279,8 +272,7 @@ public partial class UC_Search : UserControl
 
                         IMethods.SaveToLocal("Users", urls);
 
-                        var hashSet = new ObservableCollection<UserDataClass>(sortedList);
-                        _searchedArtists = hashSet;
+                        _searchedArtists = new ObservableCollection<UserDataClass>(sortedList);
                         ListSearchedArtists.ItemsSource = _searchedArtists;
                     }
                     else
@@ -307,8 +299,8 @@ public partial class UC_Search : UserControl
 
                 ListSearchedArtists.SelectedItem = null;
 
-                var uc2 = new UC_Artist(MainContext, get);
-                MainContext.UC_Append(uc2);
+                var ucArtist = new UC_Artist(MainContext, get);
+                MainContext.UC_Append(ucArtist);
 
             }
         }

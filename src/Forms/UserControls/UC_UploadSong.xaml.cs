@@ -87,24 +87,24 @@ namespace DeepSoundDesktop.Forms.UserControls
         /// publish.
         /// </summary>
         public UserControl UcSelectFileToUpload { get; }
-        private ObservableCollection<DataGenres> air;
+        private ObservableCollection<DataGenres> genresList;
         /// <summary>
         /// Assigned the same collection object as ListUtils.GenresList, so a ComboBox index here is
         /// also an index into that list in OnSelection.
         /// </summary>
         public ObservableCollection<DataGenres> GenresList
         {
-            get { return air; }
+            get { return genresList; }
             set
             {
-                if (Equals(air, value))
+                if (Equals(genresList, value))
                     return;
 
-                air = value;
+                genresList = value;
                 OnPropertyChanged("GenresList");
             }
         }
-        private ObservableCollection<string> ais = new ObservableCollection<string>();
+        private ObservableCollection<string> priceList = new ObservableCollection<string>();
 
         /// <summary>
         /// One display string per ListUtils.PriceList entry, in the same order, so OnSelection can
@@ -112,13 +112,13 @@ namespace DeepSoundDesktop.Forms.UserControls
         /// </summary>
         public ObservableCollection<string> PriceList
         {
-            get { return ais; }
+            get { return priceList; }
             set
             {
-                if (Equals(ais, value))
+                if (Equals(priceList, value))
                     return;
 
-                ais = value;
+                priceList = value;
                 OnPropertyChanged("PriceList");
             }
         }
