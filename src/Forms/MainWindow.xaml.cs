@@ -252,7 +252,7 @@ namespace DeepSoundDesktop.Forms
                 UC_Music._bestNewReleases.Clear();
                 UC_Music._latestSongs.Clear();
                 UC_Genres._genresMusicList.Clear();
-                UC_Genres._previosPlayed.Clear();
+                UC_Genres._previousPlayed.Clear();
 
                 var loginForm = Application.Current.Windows.OfType<LoginForm>().FirstOrDefault() ?? new LoginForm();
                 loginForm.Show();
@@ -372,7 +372,7 @@ namespace DeepSoundDesktop.Forms
             {
                 // The player's timer moves the slider every second; only a release of the mouse on it
                 // (a click on the track or the end of a thumb drag) is a seek by the user.
-                if (AudioPlayer.GetLenghtInSeconds() > 0)
+                if (AudioPlayer.GetLengthInSeconds() > 0)
                     AudioPlayer.SetPosition(SliderSongProgress.Value);
             }
             catch (Exception exception)

@@ -35,7 +35,7 @@ namespace DeepSoundDesktop.Functions
         public bool isRepeat;
         private static int CurrentTrackIndex { get; set; }//static to make same value on all instances of the class
         private ObservableCollection<SongDataClass> TrackList { get; set; }
-        private bool Shuffeled { get; set; }
+        private bool Shuffled { get; set; }
         private ObservableCollection<SongDataClass> BackupList { get; set; }
         private SoundDataObject CurrentTrack;
         public bool HasAudio => Output.Volume > 0;
@@ -283,7 +283,7 @@ namespace DeepSoundDesktop.Functions
 
                     MainContext.Dispatcher.Invoke(() =>
                     {
-                        MainContext.SliderSongProgress.Maximum = Convert.ToDouble(GetLenghtInSeconds());
+                        MainContext.SliderSongProgress.Maximum = GetLengthInSeconds();
                     });
 
                     if (AppSettings.SongCachingSystem)
@@ -309,17 +309,17 @@ namespace DeepSoundDesktop.Functions
                 {
                     BackupList = TrackList;
                     TrackList = new ObservableCollection<SongDataClass>(TrackList.OrderBy(a => Guid.NewGuid()).ToList());
-                    Shuffeled = true;
+                    Shuffled = true;
                 }
-                else if (!Shuffeled)
+                else if (!Shuffled)
                 {
                     TrackList = new ObservableCollection<SongDataClass>(TrackList.OrderBy(a => Guid.NewGuid()).ToList());
-                    Shuffeled = true;
+                    Shuffled = true;
                 }
                 else
                 {
                     TrackList = BackupList;
-                    Shuffeled = false;
+                    Shuffled = false;
                 }
 
                 var pack = MainContext.BtnShuffle.Content as PackIcon;
@@ -544,7 +544,7 @@ namespace DeepSoundDesktop.Functions
             AudioFileReader = null;
         }
 
-        public double GetLenghtInSeconds()
+        public double GetLengthInSeconds()
         {
             if (AudioFileReader != null)
                 return AudioFileReader.TotalTime.TotalSeconds;

@@ -619,8 +619,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 if (ListRecentlyPlayed.ItemContainerGenerator.ContainerFromItem(dataContext) is ListBoxItem recentlyPlayedItem)
                 {
                     recentlyPlayedItem.IsSelected = true;
-                    var dataGrid = recentlyPlayedItem.DataContext;
-                    if ((dataGrid as SongDataClass) is { } recentlyPlayed)
+                    if (recentlyPlayedItem.DataContext is SongDataClass recentlyPlayed)
                     {
                         Task.Run(() => MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(recentlyPlayed))).ContinueWith(i => MainContext.AudioPlayer.InitializeTracks(_recentlyPlayed, "_discoverRecentlyPlayed", _recentlyPlayed.IndexOf(recentlyPlayed), true));
                     }
@@ -628,8 +627,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 else if (ListNewReleases.ItemContainerGenerator.ContainerFromItem(dataContext) is ListBoxItem newReleasesItem)
                 {
                     newReleasesItem.IsSelected = true;
-                    var dataGrid = newReleasesItem.DataContext;
-                    if ((dataGrid as SongDataClass) is { } newReleases)
+                    if (newReleasesItem.DataContext is SongDataClass newReleases)
                     {
                         Task.Run(() => MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(newReleases))).ContinueWith(i =>  MainContext.AudioPlayer.InitializeTracks(_newReleases, "_newReleases", _newReleases.IndexOf(newReleases), true));
                     }
@@ -637,8 +635,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 else if (ListRecommended.ItemContainerGenerator.ContainerFromItem(dataContext) is ListBoxItem recommendedItem)
                 {
                     recommendedItem.IsSelected = true;
-                    var dataGrid = recommendedItem.DataContext;
-                    if ((dataGrid as SongDataClass) is { } recommended)
+                    if (recommendedItem.DataContext is SongDataClass recommended)
                     { 
                         Task.Run(() => MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(recommended))).ContinueWith(i => { MainContext.AudioPlayer.InitializeTracks(_recommended, "_recommended", _recommended.IndexOf(recommended), true); });
                     }

@@ -80,7 +80,7 @@ public partial class UC_Favourites : UserControl
     }
 
     //Load Favorites
-    private void LoadRecentlyPlayedList(GetSoundObject favorite)
+    private void LoadFavouritesList(GetSoundObject favorite)
     {
         try
         {
@@ -287,7 +287,7 @@ public partial class UC_Favourites : UserControl
         {
             if (respond is GetSoundObject result)
             {
-                LoadRecentlyPlayedList(result);
+                LoadFavouritesList(result);
             }
         }
         else

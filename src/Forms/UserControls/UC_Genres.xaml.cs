@@ -62,7 +62,7 @@ public partial class UC_Genres : UserControl
     /// Maps a genre Id to the track last played in that genre; the last pair is read to reset the
     /// previous track's icon.
     /// </summary>
-    internal static readonly Dictionary<int, SongDataClass> _previosPlayed = new();
+    internal static readonly Dictionary<int, SongDataClass> _previousPlayed = new();
 
     public UC_Genres(MainWindow main)
     {
@@ -572,33 +572,32 @@ public partial class UC_Genres : UserControl
                     //play clicked item
                     container.IsSelected = true;
 
-                    var context = container.DataContext;
-                    if (context is SongDataClass selectedTracks)
+                    if (container.DataContext is SongDataClass selectedTrack)
                     {
                         // Position of the track in the current genre's list; it becomes the start
                         // index for the player.
-                        var index = _genresMusicList[_selectedGenreId].IndexOf(selectedTracks);
+                        var index = _genresMusicList[_selectedGenreId].IndexOf(selectedTrack);
 
                         //switch previous icon to play
-                        if (!_previosPlayed.Keys.LastOrDefault().Equals(0))
+                        if (!_previousPlayed.Keys.LastOrDefault().Equals(0))
                         {
                             // The previously played track is kept itself, so a refreshed list
                             // cannot shift it; its icon is flipped.
-                            var item = _previosPlayed.LastOrDefault().Value;
+                            var item = _previousPlayed.LastOrDefault().Value;
                             item.isPlaying = item.isPlaying.Equals(PackIconKind.Play)
                                 ? PackIconKind.StopCircle
                                 : PackIconKind.Play;
                         }
 
                         // Records this genre's played track for the next click.
-                        if (_previosPlayed.ContainsKey(_selectedGenreId))
-                            _previosPlayed[_selectedGenreId] = selectedTracks;
+                        if (_previousPlayed.ContainsKey(_selectedGenreId))
+                            _previousPlayed[_selectedGenreId] = selectedTrack;
                         else
-                            _previosPlayed.Add(_selectedGenreId, selectedTracks);
+                            _previousPlayed.Add(_selectedGenreId, selectedTrack);
 
 
                         //switch the icon to pause/stop
-                        selectedTracks.isPlaying = selectedTracks.isPlaying.Equals(PackIconKind.Play)
+                        selectedTrack.isPlaying = selectedTrack.isPlaying.Equals(PackIconKind.Play)
                             ? PackIconKind.StopCircle
                             : PackIconKind.Play;
 
@@ -608,7 +607,7 @@ public partial class UC_Genres : UserControl
                         // display call ends whether or not it threw.
                         Task.Run(() =>
                         {
-                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(selectedTracks));
+                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(selectedTrack));
                         }).ContinueWith((i) => MainContext.AudioPlayer.InitializeTracks(
                             _genresMusicList[_selectedGenreId],
                             "_genresMusicList?id" + _selectedGenreId, index));
@@ -640,8 +639,7 @@ public partial class UC_Genres : UserControl
                 if (ListGenreSongs.ItemContainerGenerator.ContainerFromItem(dataContext) is ListBoxItem
                     container)
                 {
-                    var context = container.DataContext;
-                    if (context is SongDataClass genreSong)
+                    if (container.DataContext is SongDataClass genreSong)
                     {
                         var interactions = new ApiHelper(MainContext, Dispatcher);
 

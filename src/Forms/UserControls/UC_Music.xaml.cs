@@ -105,10 +105,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                         });
 
                     // Check If Has Any Song In cache >>> Get All Topes Songs 
-                    var sqlEntity = dbContext.Get_From_TopSongsTable();
-                    if (sqlEntity != null && sqlEntity.Count > 0)
+                    var localSongs = dbContext.Get_From_TopSongsTable();
+                    if (localSongs != null && localSongs.Count > 0)
                     {
-                        _topSongs = new ObservableCollection<SongDataClass>(sqlEntity);
+                        _topSongs = new ObservableCollection<SongDataClass>(localSongs);
                         Dispatcher.Invoke(() =>
                         {
                             ListTopSongs.ItemsSource = _topSongs;
@@ -201,7 +201,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     if (list.Count > 0)
                     {
                         var sqlEntity = new SqLiteDatabase();
-                        var soundDataClass = list.Select(t => new AlbumDataTb
+                        var dbAlbums = list.Select(t => new AlbumDataTb
                         {
                             Id = t.Id,
                             Thumbnail = t.Thumbnail,
@@ -226,7 +226,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             IsTopAlbum = 1,
                         }).ToList();
 
-                        sqlEntity.Insert_To_AlbumsDataTable(new ObservableCollection<AlbumDataTb>(soundDataClass));
+                        sqlEntity.Insert_To_AlbumsDataTable(new ObservableCollection<AlbumDataTb>(dbAlbums));
                     }
                 }).ConfigureAwait(false);
             }
@@ -350,7 +350,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     if (list.Count > 0)
                     {
                         var sqlEntity = new SqLiteDatabase();
-                        var soundDataClass = list.Select(t => new TopSongsTb()
+                        var dbTopSongs = list.Select(t => new TopSongsTb()
                         {
                             ItunesAffiliateUrl = t.ItunesAffiliateUrl,
                             ThumbnailOriginal = t.ThumbnailOriginal,
@@ -418,7 +418,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             TagsArray = JsonConvert.SerializeObject(t.TagsArray)
                         }).ToList();
 
-                        sqlEntity.Insert_ToTopSongsTable(new ObservableCollection<TopSongsTb>(soundDataClass));
+                        sqlEntity.Insert_ToTopSongsTable(new ObservableCollection<TopSongsTb>(dbTopSongs));
                     }
                 }).ConfigureAwait(false);
             }
@@ -763,16 +763,15 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var send = sender as Button;
                 if (send != null)
                 {
-                    var message = send.DataContext;
+                    var item = send.DataContext;
 
-                    var lisTopSongs =
-                        ListTopSongs.ItemContainerGenerator.ContainerFromItem(message) as ListBoxItem;
-                    if (lisTopSongs != null)
+                    var itemTopSongs =
+                        ListTopSongs.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
+                    if (itemTopSongs != null)
                     {
-                        lisTopSongs.IsSelected = true;
+                        itemTopSongs.IsSelected = true;
 
-                        var item = lisTopSongs.DataContext;
-                        if (item is SongDataClass topSong)
+                        if (itemTopSongs.DataContext is SongDataClass topSong)
                         {
                             Task.Run(() =>
                             {
@@ -785,46 +784,44 @@ namespace DeepSoundDesktop.Forms.UserControls
                     }
 
                     var itemLatest =
-                        ListLatestMusic.ItemContainerGenerator.ContainerFromItem(message) as ListBoxItem;
+                        ListLatestMusic.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
                     if (itemLatest != null)
                     {
                         itemLatest.IsSelected = true;
 
-                        var item = itemLatest.DataContext;
-                        if (item is SongDataClass topSong)
+                        if (itemLatest.DataContext is SongDataClass latestSong)
                         {
                             Task.Run(() =>
                             {
-                                MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(topSong));
+                                MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(latestSong));
                             }).ContinueWith(task =>
                                 MainContext.AudioPlayer.InitializeTracks(_latestSongs, "_latestSongs",
-                                    _latestSongs.IndexOf(topSong), true));
+                                    _latestSongs.IndexOf(latestSong), true));
                         }
                     }
                     else
                     {
                         var itemBestNewRe =
-                            ListBestNewReleases.ItemContainerGenerator.ContainerFromItem(message) as ListBoxItem;
+                            ListBestNewReleases.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
                         if (itemBestNewRe != null)
                         {
                             itemBestNewRe.IsSelected = true;
 
-                            var item = itemBestNewRe.DataContext;
-                            if (item is SongDataClass latest)
+                            if (itemBestNewRe.DataContext is SongDataClass bestNewRelease)
                             {
                                 Task.Run(() =>
                                 {
-                                    MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(latest));
+                                    MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(bestNewRelease));
                                 }).ContinueWith(task =>
                                     MainContext.AudioPlayer.InitializeTracks(_bestNewReleases,
-                                        "_bestNewReleases", _bestNewReleases.IndexOf(latest), true)
+                                        "_bestNewReleases", _bestNewReleases.IndexOf(bestNewRelease), true)
                                 );
                             }
                         }
                         else
                         {
                             var itemTopAlbums =
-                                ListTopAlbums.ItemContainerGenerator.ContainerFromItem(message) as ListBoxItem;
+                                ListTopAlbums.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
                             if (itemTopAlbums != null)
                             {
                                 itemTopAlbums.IsSelected = true;
@@ -859,14 +856,13 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var send = sender as Button;
                 if (send != null)
                 {
-                    var message = send.DataContext;
+                    var item = send.DataContext;
 
-                    var lisTopSongs =
-                        ListTopSongs.ItemContainerGenerator.ContainerFromItem(message) as ListBoxItem;
-                    if (lisTopSongs != null)
+                    var itemTopSongs =
+                        ListTopSongs.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
+                    if (itemTopSongs != null)
                     {
-                        var item = lisTopSongs.DataContext;
-                        if (item is SongDataClass topSong)
+                        if (itemTopSongs.DataContext is SongDataClass topSong)
                         {
                             var apiHelper = new ApiHelper(MainContext, Dispatcher);
 
@@ -884,11 +880,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                     else
                     {
                         var itemLatest =
-                            ListLatestMusic.ItemContainerGenerator.ContainerFromItem(message) as ListBoxItem;
+                            ListLatestMusic.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
                         if (itemLatest != null)
                         {
-                            var item = itemLatest.DataContext;
-                            if (item is SongDataClass latest)
+                            if (itemLatest.DataContext is SongDataClass latest)
                             {
                                 var apiHelper = new ApiHelper(MainContext, Dispatcher);
 

@@ -63,11 +63,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     _myPlaylists = dataSource;
 
-                    foreach (var dataGlobal in _myPlaylists)
+                    foreach (var playlist in _myPlaylists)
                     {
-                        dataGlobal.PrivacyIcon = dataGlobal.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
-                        dataGlobal.SongCounter = dataGlobal.Songs + " " + LocalResource.label_Songs;
-                        dataGlobal.BitmapImage = IMethods.GetImageFromCache("Playlists", dataGlobal.ThumbnailReady);
+                        playlist.PrivacyIcon = playlist.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
+                        playlist.SongCounter = playlist.Songs + " " + LocalResource.label_Songs;
+                        playlist.BitmapImage = IMethods.GetImageFromCache("Playlists", playlist.ThumbnailReady);
                     }
                 }
 
@@ -361,11 +361,11 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                     if (_myPlaylists.Count > 0)
                     {
-                        foreach (var dataGlobal in _myPlaylists)
+                        foreach (var playlist in _myPlaylists)
                         {
-                            dataGlobal.PrivacyIcon = dataGlobal.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
-                            dataGlobal.SongCounter = dataGlobal.Songs + " " + LocalResource.label_Songs;
-                            dataGlobal.BitmapImage = IMethods.GetImageFromCache("Playlists", dataGlobal.ThumbnailReady);
+                            playlist.PrivacyIcon = playlist.Privacy.Equals(1) ? PackIconKind.Lock : PackIconKind.LockOpen;
+                            playlist.SongCounter = playlist.Songs + " " + LocalResource.label_Songs;
+                            playlist.BitmapImage = IMethods.GetImageFromCache("Playlists", playlist.ThumbnailReady);
                         }
                     }
                 });
@@ -398,8 +398,8 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                         if (myListBoxItem.DataContext is PlaylistDataClass item)
                         {
-                            var videoJson = JsonConvert.SerializeObject(item);
-                            UC_Playlist ucPlaylist = new UC_Playlist(MainContext, videoJson);
+                            var json = JsonConvert.SerializeObject(item);
+                            UC_Playlist ucPlaylist = new UC_Playlist(MainContext, json);
                             MainContext.UC_Append(ucPlaylist);
                         }
                     }

@@ -36,7 +36,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 ProgressBar.Visibility = Visibility.Visible;
                 MainContext = main;
 
-                GetRecenltyPlayed();
+                GetRecentlyPlayed();
             }
             catch (Exception e)
             {
@@ -44,7 +44,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
         }
 
-        private async void GetRecenltyPlayed()
+        private async void GetRecentlyPlayed()
         {
             try
             {
@@ -199,7 +199,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     SqLiteDatabase sqlDatabase = new SqLiteDatabase();
 
-                    var recentlyLlayedList = _recentlyPlayed.Select(t => new RecentlyPlayedTb()
+                    var recentlyPlayedList = _recentlyPlayed.Select(t => new RecentlyPlayedTb()
                     {
                         ItunesAffiliateUrl = t.ItunesAffiliateUrl,
                         ThumbnailOriginal = t.ThumbnailOriginal,
@@ -268,7 +268,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                         TagsArray = JsonConvert.SerializeObject(t.TagsArray),
 
                     }).ToList();
-                    sqlDatabase.Insert_To_RecentlyPlayedTable(new ObservableCollection<RecentlyPlayedTb>(recentlyLlayedList));
+                    sqlDatabase.Insert_To_RecentlyPlayedTable(new ObservableCollection<RecentlyPlayedTb>(recentlyPlayedList));
                 }
             }
             catch (Exception e)
@@ -349,22 +349,21 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                var buttonUser = sender as Button;
-                var dpUser = buttonUser?.DataContext;
-                if (ListRecentlyPlayed.ItemContainerGenerator.ContainerFromItem(dpUser) is ListBoxItem item)
+                var button = sender as Button;
+                var dataContext = button?.DataContext;
+                if (ListRecentlyPlayed.ItemContainerGenerator.ContainerFromItem(dataContext) is ListBoxItem item)
                 {
                     item.IsSelected = true;
 
-                    var getData = item.DataContext;
-                    var recenltyPlayed = getData as SongDataClass;
-                    if (recenltyPlayed != null)
+                    var recentlyPlayed = item.DataContext as SongDataClass;
+                    if (recentlyPlayed != null)
                     {
                         Task.Run(() =>
                         {
-                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(recenltyPlayed));
+                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(recentlyPlayed));
                         }).ContinueWith((i) =>
                         {
-                            MainContext.AudioPlayer.InitializeTracks(_recentlyPlayed, nameof(_recentlyPlayed), _recentlyPlayed.IndexOf(recenltyPlayed), true);
+                            MainContext.AudioPlayer.InitializeTracks(_recentlyPlayed, nameof(_recentlyPlayed), _recentlyPlayed.IndexOf(recentlyPlayed), true);
                         });
                     }
                 }
