@@ -231,7 +231,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     var categoryName = IMethods.HtmlDecodestring(SongsClass.CategoryName);
                     // Compares the HTML-decoded category name with each genre's CateogryName and
                     // keeps the first match or null.
-                    var select = GenresList.Select(x => x).Where(d => d.CateogryName == categoryName).FirstOrDefault();
+                    var select = GenresList.Where(d => d.CateogryName == categoryName).FirstOrDefault();
                     // IndexOf returns -1 for a null match, which leaves the genre combo box with
                     // no selection.
                     GenreComboBox.SelectedIndex = GenresList.IndexOf(select);
@@ -247,7 +247,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                         // The price is matched as a string, e.g. Price 2.99 matches an entry
                         // "2.99". Because the display list has the same order, that index also
                         // selects the right display item.
-                        var selectPrice = ListUtils.PriceList.Select(x => x).Where(d => d.Price == SongsClass.Price.ToString()).FirstOrDefault();
+                        var selectPrice = ListUtils.PriceList.Where(d => d.Price == SongsClass.Price.ToString()).FirstOrDefault();
                         PriceComboBox.SelectedIndex = ListUtils.PriceList.IndexOf(selectPrice);
                     }
 
@@ -328,16 +328,12 @@ namespace DeepSoundDesktop.Forms.UserControls
             //filter the file extensions as per the requirement.
             dialog.Filter = "Image files (*.jpg)|*.jpg|All Files (*.*)|*.*";
             dialog.RestoreDirectory = true;
-            bool? Result = dialog.ShowDialog();
-
             // ShowDialog returns false or null when the user cancels, and then nothing changes.
-            if (Result == true)
-            {                   
-                string sFileName = dialog.FileName;
-
+            if (dialog.ShowDialog() == true)
+            {
                 var image = new BitmapImage();
                 image.BeginInit();
-                image.UriSource = new Uri(sFileName);
+                image.UriSource = new Uri(dialog.FileName);
                 image.EndInit();
 
                 // The local file is previewed before the upload, so the preview appears even if
@@ -383,8 +379,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             {
                 // The button is disabled and shows the please-wait text while saving; the finally
                 // block re-enables it, including after the early validation returns.
-                var lblPleaseWait = res_man.GetString("lblPleaseWait");
-                ControlHelper.SetEnabled(btnSave, false, lblPleaseWait);
+                ControlHelper.SetEnabled(btnSave, false, res_man.GetString("lblPleaseWait"));
 
                 // Title, description and tags are required. An empty one shows a localized message
                 // and stops the save before any request is sent.
@@ -451,8 +446,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             {
                 // Restores the button text and enables the button whether the save succeeded,
                 // failed or stopped at validation.
-                var lblSave = res_man.GetString("lblSave");
-                ControlHelper.SetEnabled(btnSave, true, lblSave);
+                ControlHelper.SetEnabled(btnSave, true, res_man.GetString("lblSave"));
             }
         }
 
@@ -468,8 +462,6 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                var result = itemString;
-
                 if (TypeDialog == "Genres")
                 {
                     // itemId indexes ListUtils.GenresList, the same collection Init gave to
@@ -490,11 +482,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                 else if (TypeDialog == "AllowDownloads")
                 {
                     // Maps the item text, not the index: "Yes" becomes "1" and "No" becomes "0".
-                    if (result == "Yes")
+                    if (itemString == "Yes")
                     {
                         IdAllowDownloads = "1";
                     }
-                    else if (result == "No")
+                    else if (itemString == "No")
                     {
                         IdAllowDownloads = "0";
                     }

@@ -34,7 +34,7 @@ public partial class UC_Playlist
             ListSongs.Visibility = Visibility.Collapsed;
             ProgressBar.Visibility = Visibility.Visible;
 
-            playlistData = Newtonsoft.Json.JsonConvert.DeserializeObject<PlaylistDataObject>(data)!;
+            playlistData = Newtonsoft.Json.JsonConvert.DeserializeObject<PlaylistDataObject>(data);
             if (playlistData is not null)
             {
                 if (MainContext.AudioPlayer.PlayingPlaylistId.Equals(playlistData.Id.ToString()))
@@ -66,7 +66,7 @@ public partial class UC_Playlist
             {
                 await PollyController.RunRetryPolicyFunction(new List<Func<Task>>
                 {
-                    () => LoadPlaylistSongs(playlistData!.Id!)
+                    () => LoadPlaylistSongs(playlistData.Id)
                 }, 4, 4);
             }
             else
@@ -83,12 +83,12 @@ public partial class UC_Playlist
 
     private async Task LoadPlaylistSongs(int id)
     {
-        var response = await RequestsAsync.Playlist.GetPlaylistSongsAsync(id.ToString());
-        switch (response.Item1)
+        var (apiStatus, respond) = await RequestsAsync.Playlist.GetPlaylistSongsAsync(id.ToString());
+        switch (apiStatus)
         {
             case 200:
             {
-                if (response.Item2 is PlaylistSongsObject songs)
+                if (respond is PlaylistSongsObject songs)
                 {
                     LoadSongs(songs);
                 }
@@ -155,7 +155,7 @@ public partial class UC_Playlist
                     SongCounter = songs.Songs.IndexOf(SongClass) + 1
                 }).ToList();
 
-                list!.RemoveAll(track => Uri.IsWellFormedUriString(track.AudioLocation, UriKind.RelativeOrAbsolute) == false);
+                list.RemoveAll(track => Uri.IsWellFormedUriString(track.AudioLocation, UriKind.RelativeOrAbsolute) == false);
 
                 _songList = new ObservableCollection<SongDataClass>(list);
                 SongCount.Text = _songList.Count + " " + LocalResource.label_Songs;
@@ -185,10 +185,10 @@ public partial class UC_Playlist
             {
                 Avatar.ImageSource = IMethods.GetImageFromCache("Playlists", playlistData.ThumbnailReady);
                 ListName.Text = playlistData.Name;
-                TimeAgo.Text = IMethods.Time.TimeAgo((long)playlistData.Time);
+                TimeAgo.Text = IMethods.Time.TimeAgo(playlistData.Time);
                 if (playlistData.Publisher != null)
                 { 
-                    PublisherName.Text = playlistData.Publisher.Value!.PublisherClass!.Name;
+                    PublisherName.Text = playlistData.Publisher.Value.PublisherClass.Name;
                 }
             });
         }
@@ -207,8 +207,8 @@ public partial class UC_Playlist
                 IMethods.SetPlayedButton(button);
             }
 
-            MainContext.AudioPlayer.InitializePlaylist(_songList,playlistData.Id.ToString()!, 0);
-            MainContext.AudioPlayer.PlayingPlaylistId = playlistData.Id.ToString()!;
+            MainContext.AudioPlayer.InitializePlaylist(_songList,playlistData.Id.ToString(), 0);
+            MainContext.AudioPlayer.PlayingPlaylistId = playlistData.Id.ToString();
         }
         catch (Exception exception)
         {
@@ -242,16 +242,14 @@ public partial class UC_Playlist
                 if (this.ListSongs.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem myContent)
                 { 
                     myContent.IsSelected = true;
-                    var myData = myContent.DataContext;
-                     
-                    if (myData is SongDataClass track)
+                    if (myContent.DataContext is SongDataClass track)
                     {
                         Task.Run(() =>
                         {
-                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(track)!);
+                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(track));
                         }).ContinueWith((i) =>
                         {
-                            MainContext.AudioPlayer.InitializePlaylist(_songList,playlistData.Id.ToString()!, _songList.IndexOf(track));
+                            MainContext.AudioPlayer.InitializePlaylist(_songList,playlistData.Id.ToString(), _songList.IndexOf(track));
                         });
                     }
                 }

@@ -226,11 +226,9 @@ namespace DeepSoundDesktop.Forms.UserControls
             dlg.RestoreDirectory = true;
             if (dlg.ShowDialog() == true)
             {
-                string selectedFileName = dlg.FileName;
-
                 BitmapImage img = new BitmapImage();
                 img.BeginInit();
-                img.UriSource = new Uri(selectedFileName);
+                img.UriSource = new Uri(dlg.FileName);
                 img.EndInit();
 
                 ImageSongThumbnail.Source = img;
@@ -265,11 +263,10 @@ namespace DeepSoundDesktop.Forms.UserControls
             var rm = new ResourceManager("DeepSoundDesktop.Language.LocalResource", Assembly.GetExecutingAssembly());
             try
             {
-                string wait = rm.GetString("lblPleaseWait");
                 // The button is disabled and relabeled before validation starts. The finally block
                 // re-enables it and restores its label on every exit, including the early returns
                 // below.
-                ControlHelper.SetEnabled(btnPurchase, false, wait);
+                ControlHelper.SetEnabled(btnPurchase, false, rm.GetString("lblPleaseWait"));
 
                 // The checks run in the order title, description, tags, cover, and only the first
                 // failure is shown. Lyrics may be empty.
@@ -335,8 +332,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
             finally
             {
-                string save = rm.GetString("btn_Publish"); 
-                ControlHelper.SetEnabled(btnPurchase, true, save);
+                ControlHelper.SetEnabled(btnPurchase, true, rm.GetString("btn_Publish"));
             }
         }
 
@@ -351,8 +347,6 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                var text = itemString;
-
                 if (TypeDialog == "Genres")
                 {
                     IdGenres = ListUtils.GenresList[itemId]?.Id.ToString();
@@ -367,9 +361,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
                 else if (TypeDialog == "AllowDownloads")
                 {
-                    if (text == "Yes")
+                    if (itemString == "Yes")
                         IdAllowDownloads = "1";
-                    else if (text == "No")
+                    else if (itemString == "No")
                         IdAllowDownloads = "0";
                 }
             }
@@ -387,9 +381,9 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             var comboBox = sender as ComboBox;
             var position = comboBox.SelectedIndex;
-            var selectedId = ((DataGenres)comboBox.SelectedValue).CateogryName; 
+            var selectedValue = ((DataGenres)comboBox.SelectedValue).CateogryName; 
 
-            OnSelection(position, selectedId);
+            OnSelection(position, selectedValue);
         }
 
         private void AllowDownloadsComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -398,9 +392,9 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             var comboBox = sender as ComboBox;
             var position = comboBox.SelectedIndex;
-            var selectedId = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
+            var selectedValue = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
 
-            OnSelection(position, selectedId);
+            OnSelection(position, selectedValue);
         }
 
         private void AgeRestrictionComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -409,9 +403,9 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             var comboBox = sender as ComboBox;
             var position = comboBox.SelectedIndex;
-            var selectedId = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString(); 
+            var selectedValue = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString(); 
 
-            OnSelection(position, selectedId);
+            OnSelection(position, selectedValue);
         }
 
         private void AvailabilityComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -420,12 +414,12 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             var comboBox = sender as ComboBox;
             var position = comboBox.SelectedIndex;
-            var selectedId = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
+            var selectedValue = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
             // Status is set here rather than in OnSelection: index 0 (Public) gives "1", and any
             // other index gives "0".
             Status = position == 0 ? "1" : "0";
 
-            OnSelection(position, selectedId);
+            OnSelection(position, selectedValue);
         }
 
         private void DisplayEmbedCodeComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -434,9 +428,9 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             var comboBox = sender as ComboBox;
             var position = comboBox.SelectedIndex;
-            var selectedId = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString(); 
+            var selectedValue = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString(); 
 
-            OnSelection(position, selectedId);
+            OnSelection(position, selectedValue);
         }
 
         private void PriceComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -447,9 +441,9 @@ namespace DeepSoundDesktop.Forms.UserControls
             var position = comboBox.SelectedIndex;
             // SelectedValue is the display string, such as "Free" or "$1.99"; OnSelection uses
             // only the position to find the raw price.
-            var selectedId = comboBox.SelectedValue.ToString();
+            var selectedValue = comboBox.SelectedValue.ToString();
 
-            OnSelection(position, selectedId);
+            OnSelection(position, selectedValue);
         }
     }
 }
