@@ -245,7 +245,7 @@ namespace DeepSoundDesktop.Functions
                         if (path == null || File.Exists(path) || !url.StartsWith("http", StringComparison.OrdinalIgnoreCase)) continue;
 
                         var bytes = await Http.GetByteArrayAsync(url).ConfigureAwait(false);
-                        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+                        Directory.CreateDirectory(Path.GetDirectoryName(path));
                         await File.WriteAllBytesAsync(path, bytes).ConfigureAwait(false);
                     }
                     catch (Exception exception)

@@ -30,7 +30,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
         private ObservableCollection<PlaylistDataClass> _playlists = new ObservableCollection<PlaylistDataClass>();
         private ObservableCollection<NewsFeed> _newsFeed = new ObservableCollection<NewsFeed>();
-        private ObservableCollection<DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass> _weeklyTop = new ObservableCollection<DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass>();
+        private ObservableCollection<SongDataClass> _weeklyTop = new ObservableCollection<SongDataClass>();
         public UC_Home(MainWindow main)
         {
             try
@@ -369,7 +369,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             {
                 if (respond is DeepSoundClient.Classes.Common.GetTrendingObject result && result.TopSongs.Count > 0)
                 {
-                    var list = result.TopSongs.Select(t => new DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass
+                    var list = result.TopSongs.Select(t => new SongDataClass
                     {
                         Id = t.Id,
                         Thumbnail = t.Thumbnail,
@@ -484,7 +484,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             }
                         }
 
-                        _weeklyTop = new ObservableCollection<DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass>(list); 
+                        _weeklyTop = new ObservableCollection<SongDataClass>(list); 
                         Dispatcher.Invoke(() =>
                         {
                             ListWeeklyTop.ItemsSource = _weeklyTop;
@@ -613,7 +613,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var absolutePoint = ListPlaylists.TransformToAncestor(this).Transform(new Point(0, 0));
                 for (int i = ListPlaylists.Items.Count - 1; i >= 0; i--)
                 {
-                    var x = (ListPlaylists.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem)!
+                    var x = (ListPlaylists.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem)
                         .TransformToAncestor(this).Transform(new Point(0, 0)).X;
                     if (x < absolutePoint.X)
                     {
@@ -636,11 +636,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var absolutePoint = ListPlaylists.TransformToAncestor(this).Transform(new Point(0, 0));
                 for (var i = 0; i < ListPlaylists.Items.Count; i++)
                 {
-                    var val = ListPlaylists.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem; 
-                    var relativePoint = val!.TransformToAncestor(this).Transform(new Point(0, 0));
+                    var listBoxItem = ListPlaylists.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem; 
+                    var relativePoint = listBoxItem.TransformToAncestor(this).Transform(new Point(0, 0));
 
                     //abs point X + width xlist + 
-                    if (relativePoint.X + val.ActualWidth > absolutePoint.X + ListPlaylists.ActualWidth)
+                    if (relativePoint.X + listBoxItem.ActualWidth > absolutePoint.X + ListPlaylists.ActualWidth)
                     {
                         ListPlaylists.SelectedIndex = i;
                         ListPlaylists.ScrollIntoView(ListPlaylists.SelectedItem);
@@ -677,9 +677,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                     if (button.Content is not PackIcon) return;
                     var n = itemNewsFeed.DataContext as NewsFeed;
                     if (n == null) return; 
-                    var list = new ObservableCollection<DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass>
+                    var list = new ObservableCollection<SongDataClass>
                     {
-                       DeepSoundDesktop.Helpers.ClassMapper.Mapper?.Map<DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass>(n.TrackData)
+                       ClassMapper.Mapper?.Map<SongDataClass>(n.TrackData)
                     };
                     if (list.Count > 0 && Uri.IsWellFormedUriString(list[0].AudioLocation, UriKind.Absolute))
                     {
@@ -690,9 +690,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                     if (ListWeeklyTop.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem itemTrending)
                 {
                     itemTrending.IsSelected = true;
-                    if (itemTrending.DataContext is DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass song)
+                    if (itemTrending.DataContext is SongDataClass song)
                     {
-                        Task.Run(() => { MainContext.DisplaySongOnUi(DeepSoundDesktop.Helpers.ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(song)); }).ContinueWith(_=>
+                        Task.Run(() => { MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(song)); }).ContinueWith(_=>
                         { 
                             MainContext.AudioPlayer.InitializeTracks(_weeklyTop, "_weeklyTop",_weeklyTop.IndexOf(song));
                         });
@@ -713,7 +713,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var data = button.DataContext;
                 if (ListWeeklyTop.ItemContainerGenerator.ContainerFromItem(data) is not ListBoxItem item) return;
 
-                if (item.DataContext is not DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass song) return;
+                if (item.DataContext is not SongDataClass song) return;
 
                 var request = new ApiHelper(MainContext, Dispatcher);
                 Dispatcher.Invoke(() =>
