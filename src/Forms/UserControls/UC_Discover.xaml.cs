@@ -657,11 +657,11 @@ namespace DeepSoundDesktop.Forms.UserControls
             {
                 if (ListArtists.SelectedItem is UserDataClass user)
                 {
-                    var item = JsonConvert.SerializeObject(user);
+                    var json = JsonConvert.SerializeObject(user);
 
                     ListArtists.SelectedItem = null;
 
-                    var artist = new UC_Artist(MainContext, item);
+                    var artist = new UC_Artist(MainContext, json);
                     MainContext.UC_Append(artist);
                 }
             }

@@ -830,8 +830,8 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                                 if (itemTopAlbums.DataContext is AlbumDataClass dataContext)
                                 {
-                                    var data = JsonConvert.SerializeObject(dataContext);
-                                    var page = new UC_Album(MainContext, data);
+                                    var json = JsonConvert.SerializeObject(dataContext);
+                                    var page = new UC_Album(MainContext, json);
                                     MainContext.UC_Append(page);
                                 }
                             }

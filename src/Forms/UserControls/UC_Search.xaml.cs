@@ -74,8 +74,8 @@ public partial class UC_Search : UserControl
 
                 if (albumListBoxItem.DataContext is AlbumDataClass item)
                 {
-                    var get = JsonConvert.SerializeObject(item);
-                    var ucAlbum = new UC_Album(MainContext, get);
+                    var json = JsonConvert.SerializeObject(item);
+                    var ucAlbum = new UC_Album(MainContext, json);
                     MainContext.UC_Append(ucAlbum);
 
                 }
@@ -295,11 +295,11 @@ public partial class UC_Search : UserControl
         {
             if (ListSearchedArtists.SelectedItem is UserDataClass item)
             {
-                var get = JsonConvert.SerializeObject(item);
+                var json = JsonConvert.SerializeObject(item);
 
                 ListSearchedArtists.SelectedItem = null;
 
-                var ucArtist = new UC_Artist(MainContext, get);
+                var ucArtist = new UC_Artist(MainContext, json);
                 MainContext.UC_Append(ucArtist);
 
             }
